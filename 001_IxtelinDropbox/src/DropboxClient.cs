@@ -45,23 +45,25 @@ namespace Ixtelin.Dropbox
         #region - 属性 -
 
         private readonly string DropboxCookieName = "dropbox.com";
-        private readonly string OAuthorizeURL     = "https://www.dropbox.com/1/oauth2/authorize";
-        private readonly string QueryTokenURL     = "https://api.dropbox.com/1/oauth2/token";
-        private readonly string DropboxLoginURL   = "https://www.dropbox.com/login";
-        private readonly string DropboxForgotPasswordURL = "https://www.dropbox.com/forgot";
+        //appSettings "Dropbox.WebBase", "Dropbox.ApiBase", "Dropbox.FileApiBase" of the program's config file override the hosts
+        private readonly string URL_WebBase       = GetSetting("Dropbox.WebBase", "https://www.dropbox.com/");
+        private string OAuthorizeURL              { get { return URL_WebBase + API_Vesion + "/oauth2/authorize"; } }
+        private string QueryTokenURL              { get { return URL_ApiBase + API_Vesion + "/oauth2/token"; } }
+        private string DropboxLoginURL            { get { return URL_WebBase + "login"; } }
+        private string DropboxForgotPasswordURL   { get { return URL_WebBase + "forgot"; } }
         
-        private readonly string URL_ApiBase       = "https://api.dropbox.com/";
-        private readonly string URL_FileApiBase   = "https://api-content.dropbox.com/";
+        private readonly string URL_ApiBase       = GetSetting("Dropbox.ApiBase", "https://api.dropbox.com/");
+        private readonly string URL_FileApiBase   = GetSetting("Dropbox.FileApiBase", "https://api-content.dropbox.com/");
         private readonly string API_Vesion        = "1";
-        private readonly string URL_GetMetaData   = "https://api.dropbox.com/1/metadata";
-        private readonly string URL_CreateFolder  = "https://api.dropbox.com/1/fileops/create_folder";
-        private readonly string URL_MovePath      = "https://api.dropbox.com/1/fileops/move";
-        private readonly string URL_DeleteFile    = "https://api.dropbox.com/1/fileops/delete";
-        private readonly string URL_AccountInfo   = "https://api.dropbox.com/1/account/info";
-        private readonly string URL_DownloadFile  = "https://api-content.dropbox.com/1/files";
-        private readonly string URL_UploadFile    = "https://api-content.dropbox.com/1/files_put";
-        private readonly string URL_ChunkedUpload = "https://api-content.dropbox.com/1/chunked_upload";
-        private readonly string URL_CommitChunkedUpload = "https://api-content.dropbox.com/1/commit_chunked_upload";
+        private string URL_GetMetaData            { get { return URL_ApiBase + API_Vesion + "/metadata"; } }
+        private string URL_CreateFolder           { get { return URL_ApiBase + API_Vesion + "/fileops/create_folder"; } }
+        private string URL_MovePath               { get { return URL_ApiBase + API_Vesion + "/fileops/move"; } }
+        private string URL_DeleteFile             { get { return URL_ApiBase + API_Vesion + "/fileops/delete"; } }
+        private string URL_AccountInfo            { get { return URL_ApiBase + API_Vesion + "/account/info"; } }
+        private string URL_DownloadFile           { get { return URL_FileApiBase + API_Vesion + "/files"; } }
+        private string URL_UploadFile             { get { return URL_FileApiBase + API_Vesion + "/files_put"; } }
+        private string URL_ChunkedUpload          { get { return URL_FileApiBase + API_Vesion + "/chunked_upload"; } }
+        private string URL_CommitChunkedUpload    { get { return URL_FileApiBase + API_Vesion + "/commit_chunked_upload"; } }
 
         private string             CustomKey = null;              //custom key
         private string             CustomSecret = null;           //custom secret
@@ -2068,6 +2070,11 @@ namespace Ixtelin.Dropbox
             }
 
             return totalsize;
+        }
+
+        private static string GetSetting(string key, string defaultValue)
+        {
+            return System.Configuration.ConfigurationManager.AppSettings[key] ?? defaultValue;
         }
 
         private static HttpSendResult GetCanceledResult()
