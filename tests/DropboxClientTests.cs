@@ -53,13 +53,11 @@ namespace Ixtelin.Tests
     public class DropboxClientTests : IClassFixture<DropboxStandIn>, IDisposable
     {
         private const string Account = "gamer@example.com";
-        private readonly DropboxStandIn server;
         private readonly DropboxClient client = new DropboxClient(Account, "app-key", "app-secret", "http://127.0.0.1/callback");
         private readonly string local = Path.Combine(Path.GetTempPath(), "dropbox-local-" + Guid.NewGuid().ToString("N"));
 
-        public DropboxClientTests(DropboxStandIn server)
+        public DropboxClientTests()
         {
-            this.server = server;
             Directory.CreateDirectory(local);
             DropboxProperty.Save(Account, DropboxStandIn.Token, "1");
         }
@@ -112,11 +110,13 @@ namespace Ixtelin.Tests
         [Fact]
         public async Task GetAccountInfo_QuotaFromServer()
         {
+            client.UploadFile("dropbox", "/quota/save.dat", WriteFile("save.dat", 1000));
             HttpSendResult<AccountInfo> info = client.GetAccountInfo();
             HttpSendResult<AccountInfo> infoAsync = await client.GetAccountInfoSync();
 
             Assert.Equal(ResultType.Succeed, info.status);
             Assert.Equal(DropboxStandIn.Quota, info.Data.TotalSpace);
+            Assert.True(info.Data.UsedSpace >= 1000);
             Assert.Equal(info.Data.TotalSpace - info.Data.UsedSpace, info.Data.FreeSpace);
             Assert.Equal(info.Data.TotalSpace, infoAsync.Data.TotalSpace);
         }
