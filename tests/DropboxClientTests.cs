@@ -145,6 +145,7 @@ namespace Ixtelin.Tests
         {
             string file = WriteFile("up/save.dat", 100 * 1024);
             Assert.Equal(HttpSendErrorCode.Success, client.UploadFile("dropbox", "/files/save.dat", file).nErrorCode);
+            WriteFile("down/save.dat", 200 * 1024); // an older, longer save in its place is overwritten whole
             Assert.Equal(HttpSendErrorCode.Success, client.DownLoadFile("dropbox", "/files/save.dat", Path.Combine(local, "down")).nErrorCode);
             AssertSameFile(file, Path.Combine(local, "down", "save.dat"));
 

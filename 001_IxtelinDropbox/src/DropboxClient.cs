@@ -1788,7 +1788,7 @@ namespace Ixtelin.Dropbox
                 string localFilePath = Path.Combine(savefolder, new FileInfo(filepath).Name);
                 if (!Directory.Exists(savefolder)) { Directory.CreateDirectory(savefolder); }
 
-                using (FileStream fs = new FileStream(localFilePath, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fs = new FileStream(localFilePath, FileMode.Create, FileAccess.Write))
                 {
                     do
                     {
