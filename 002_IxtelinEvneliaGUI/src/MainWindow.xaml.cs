@@ -595,6 +595,26 @@ namespace Ixtelin.Evnelia.GUI
 		{
 			PlaySoundService.PlaySoundAsync(SoundType.ButtonEnter);
 		}
+		private void TrayIconContextMenu_Click(object sender, RoutedEventArgs e)
+		{
+			if (e.OriginalSource == miSystrayShowWindow)
+			{
+				AppCommands.Normal.Execute(null, this);
+			}
+			else if (e.OriginalSource == miSystrayBoost)
+			{
+				ServiceLocator.GameBoostService.Boost();
+			}
+			else if (e.OriginalSource == miSystrayRestore)
+			{
+				ServiceLocator.GameBoostService.Restore();
+			}
+			else if (e.OriginalSource == miSystrayExit)
+			{
+				AppCommands.Normal.Execute(null, this);
+				AppCommands.CloseWithTip.Execute(null, this);
+			}
+		}
 		protected override void OnManipulationBoundaryFeedback(ManipulationBoundaryFeedbackEventArgs e)
 		{
 			e.Handled = true;

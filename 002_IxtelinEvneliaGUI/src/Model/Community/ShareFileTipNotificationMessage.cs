@@ -1,0 +1,7 @@
+namespace Ixtelin.Evnelia.Model.Community
+{
+	public class ShareFileTipNotificationMessage
+	{
+		public string ShareFileTip { get; set; }
+	}
+}
