@@ -4,6 +4,7 @@ using System.Xml.Linq;
 using System.Linq;
 using Ixtelin.Emily.Common;
 using Ixtelin.UpdateManager;
+using Ixtelin.UpdateManagerUI;
 using System.Reflection;
 using System.IO;
 using System.Globalization;

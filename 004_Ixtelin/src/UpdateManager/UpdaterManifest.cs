@@ -515,8 +515,8 @@ namespace Ixtelin.UpdateManager
         {
             var sampleMessages = new List<DisplayItem>();
 
-            sampleMessages.Add(new DisplayItem("Title", "IXTELIN SURROUND INSTALLER"));
-            sampleMessages.Add(new DisplayItem("Description", "Ixtelin Synapse 2.0 Installer with Ixtelin Surround.  Click next to continue."));
+            sampleMessages.Add(new DisplayItem("lblTitle", "IXTELIN SURROUND INSTALLER"));
+            sampleMessages.Add(new DisplayItem("lblDescription", "Ixtelin Synapse 2.0 Installer with Ixtelin Surround.  Click next to continue."));
             sampleMessages.Add(new DisplayItem("btnNext", "NEXT"));
             sampleMessages.Add(new DisplayItem("btnCancel", "CANCEL"));
 

@@ -56,24 +56,24 @@ namespace Ixtelin.UpdateManager
         }
         private void btnClose_MouseEnter(object sender, EventArgs e)
         {
-            btnClose.BackgroundImage = Resources.close_ON;
+            btnClose.BackgroundImage = Properties.Resources.close_ON;
         }
 
         private void btnClose_MouseLeave(object sender, EventArgs e)
         {
-            btnClose.BackgroundImage = Resources.ixtelin_close;
+            btnClose.BackgroundImage = Properties.Resources.ixtelin_close;
         }
 
         private void btnNo_MouseEnter(object sender, EventArgs e)
         {
-            btnNo.BackgroundImage = Resources.Login_button_ON;
+            btnNo.BackgroundImage = Properties.Resources.Login_button_ON;
             btnNo.BackgroundImageLayout = ImageLayout.Stretch;
 
         }
 
         private void btnNo_MouseLeave(object sender, EventArgs e)
         {
-            btnNo.BackgroundImage = Resources.Login_button;
+            btnNo.BackgroundImage = Properties.Resources.Login_button;
             btnNo.BackgroundImageLayout = ImageLayout.Stretch;
         }
 
@@ -82,7 +82,7 @@ namespace Ixtelin.UpdateManager
             // This recenters the button on every activation. With width 520 and button 103, Left =
             // (520 - 103) / 2 = 208.
             btnNo.Left = (ClientSize.Width - btnNo.Width) / 2;
-            btnNo.BackgroundImage = Resources.Login_button;
+            btnNo.BackgroundImage = Properties.Resources.Login_button;
             btnNo.BackgroundImageLayout = ImageLayout.Stretch;
             btnNo.Focus();
         }
