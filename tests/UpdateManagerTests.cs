@@ -1,0 +1,239 @@
+using System;
+using System.CodeDom.Compiler;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Windows.Forms;
+using Ionic.Zip;
+using Ixtelin.Emily.Common;
+using Ixtelin.Storage;
+using Ixtelin.UpdateClient;
+using Ixtelin.UpdateManager;
+using Ixtelin.UpdateManager.Properties;
+using Microsoft.CSharp;
+using Xunit;
+
+namespace Ixtelin.Tests
+{
+    /// <summary>
+    /// The update manager and cloud installer (004): the updater started as the built program under
+    /// Xvfb, the dialogs driven in this process, against the stand-in update server (stubs/).
+    /// </summary>
+    public class UpdateManagerTests : IDisposable
+    {
+        private static readonly string Common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
+        private static readonly string ProjectFolder = Path.Combine(Common, "Ixtelin", "Synapse");
+        private static readonly string UpdaterLog = Path.Combine(Common, "IxtelinUpdateManager.log");
+        private static readonly string InstallerLog = Path.Combine(Common, "IxtelinSurround.log");
+        private readonly bool ixtelinExisted = Directory.Exists(Path.Combine(Common, "Ixtelin"));
+        private readonly string temp = Path.Combine(Path.GetTempPath(), "um-" + Guid.NewGuid().ToString("N"));
+        private readonly List<Process> processes = new List<Process>();
+
+        // Programs run by the updater: each records its name and arguments, then sleeps /sleep:MS and exits /exit:CODE.
+        private const string RecorderSource = @"using System; using System.IO; using System.Threading;
+class R { static int Main(string[] a) {
+  File.AppendAllText(@""LOG"", Path.GetFileName(Environment.GetCommandLineArgs()[0]) + "" "" + string.Join("" "", a) + ""\n"");
+  int code = 0;
+  foreach (string s in a) { if (s.StartsWith(""/sleep:"")) Thread.Sleep(int.Parse(s.Substring(7))); if (s.StartsWith(""/exit:"")) code = int.Parse(s.Substring(6)); }
+  return code; } }";
+
+        public UpdateManagerTests()
+        {
+            Directory.CreateDirectory(Path.Combine(temp, "server"));
+            Clean();
+            var results = new CSharpCodeProvider().CompileAssemblyFromSource(
+                new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(temp, "recorder.exe") },
+                RecorderSource.Replace("LOG", Path.Combine(temp, "ran.log")));
+            Assert.False(results.Errors.HasErrors);
+            Singleton<MainStorage>.Instance.Initialize(Storage_Project.Synapse);
+        }
+
+        public void Dispose()
+        {
+            foreach (Process p in processes)
+                if (!p.HasExited) p.Kill();
+            Clean();
+            Directory.Delete(temp, true);
+            if (!ixtelinExisted && Directory.Exists(Path.Combine(Common, "Ixtelin")) && Directory.GetFileSystemEntries(Path.Combine(Common, "Ixtelin")).Length == 0)
+                Directory.Delete(Path.Combine(Common, "Ixtelin"));
+        }
+
+        private static void Clean()
+        {
+            UpdaterWorkList.DiscardPendingUpdates();
+            if (Directory.Exists(ProjectFolder)) Directory.Delete(ProjectFolder, true);
+            File.Delete(UpdaterLog);
+            File.Delete(InstallerLog);
+        }
+
+        private static string Repo(string path)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, "stubs"))) dir = Path.GetDirectoryName(dir);
+            return Path.Combine(dir, path);
+        }
+
+        private string[] Ran()
+        {
+            return File.Exists(Path.Combine(temp, "ran.log")) ? File.ReadAllLines(Path.Combine(temp, "ran.log")) : new string[0];
+        }
+
+        private string Copy(string name)
+        {
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(temp, name), true);
+            return Path.Combine(temp, name);
+        }
+
+        /// <summary>
+        /// Starts the stand-in update server on a free port with these catalogue modules; points the
+        /// UpdateServer setting at it.
+        /// </summary>
+        private void Serve(params string[] modules)
+        {
+            File.WriteAllText(Path.Combine(temp, "server", "catalogue.json"), "[" + string.Join(",", modules) + "]");
+            var server = Process.Start(new ProcessStartInfo("python3", "\"" + Repo("stubs/update_server.py") + "\" \"" + Path.Combine(temp, "server") + "\"")
+            { UseShellExecute = false, RedirectStandardOutput = true });
+            processes.Add(server);
+            Settings.Default["UpdateServer"] = "http://127.0.0.1:" + server.StandardOutput.ReadLine().Split(' ').Last() + "/";
+        }
+
+        private static string Module(string name, string version, int priority, string file, string more)
+        {
+            return "{\"Product\":\"Emily\",\"Name\":\"" + name + "\",\"DisplayName\":\"" + name + "\",\"Version\":\"" + version
+                + "\",\"InstallationPriority\":" + priority + ",\"File\":\"" + file + "\"," + more + "}";
+        }
+
+        /// <summary>
+        /// Asks the server for Emily's updates: they become the pending work, relaunching caller.exe.
+        /// </summary>
+        private RzUpdateList CheckForUpdates()
+        {
+            var list = new RzUpdateList();
+            Singleton<RzUpdate>.Instance.UnregisterAllUpdates();
+            Singleton<RzUpdate>.Instance.RegisterForProductUpdates("Emily");
+            Singleton<RzUpdate>.Instance.CheckForUpdates(ref list);
+            UpdaterWorkList work = UpdaterWorkList.Current;
+            work.CallerToReload = Copy("caller.exe");
+            work.CallerToReloadArguments = new List<string> { "-x" };
+            UpdaterWorkList.Current = work;
+            return list;
+        }
+
+        /// <summary>
+        /// Starts the built updater with -project Synapse (the stand-in shutdown.exe on the PATH).
+        /// </summary>
+        private Process StartUpdater()
+        {
+            string app = Path.Combine(temp, "app");
+            Directory.CreateDirectory(app);
+            File.Copy(typeof(InstallerManifest).Assembly.Location, Path.Combine(app, "Ixtelin.UpdateManager.exe"), true);
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.log4net"), Path.Combine(app, "config.log4net"), true);
+            var info = new ProcessStartInfo(Path.Combine(app, "Ixtelin.UpdateManager.exe"), "-project Synapse") { UseShellExecute = false, WorkingDirectory = app };
+            info.EnvironmentVariables["MONO_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+            info.EnvironmentVariables["PATH"] = Repo("stubs") + ":" + info.EnvironmentVariables["PATH"];
+            info.EnvironmentVariables["IXTELIN_REBOOT_LOG"] = Path.Combine(temp, "reboot.log");
+            Process process = Process.Start(info);
+            processes.Add(process);
+            return process;
+        }
+
+        private void RunUpdater()
+        {
+            Assert.True(StartUpdater().WaitForExit(60000));
+        }
+
+        [Fact]
+        public void Updater_InstallsPendingWorkInPriorityOrder_AndRelaunchesCaller()
+        {
+            Copy("app.exe");
+            using (var zip = new ZipFile())
+            {
+                zip.AddFile(Path.Combine(temp, "app.exe"), "");
+                zip.Save(Path.Combine(temp, "server", "pack.zip"));
+            }
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(temp, "server", "setup.exe"));
+            string extract = Path.Combine(temp, "extract").Replace("\\", "\\\\");
+            Serve(Module("Setup", "1.0.1", 2, "setup.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:0\""),
+                Module("Pack", "2.0", 1, "pack.zip", "\"InstallerType\":\"Compressed\",\"CompressedType\":\"zip\",\"CompressedExtractPath\":\"" + extract
+                    + "\",\"CompressedLaunchApp\":\"app.exe\",\"CompressedLaunchAppArguments\":\"/exit:0\""));
+            Assert.Equal(2, CheckForUpdates().Count);
+            string stale = Path.Combine(ProjectFolder, "ProductUpdates", "Downloads", "stale.tmp");
+            Directory.CreateDirectory(Path.GetDirectoryName(stale));
+            File.WriteAllText(stale, "");
+
+            RunUpdater();
+
+            Assert.Equal(new[] { "app.exe /exit:0", "setup.exe /exit:0", "caller.exe -update_completed kCompleted -x" }, Ran());
+            string log = File.ReadAllText(UpdaterLog);
+            Assert.Contains("Status: 1 of 2 : Downloading [Pack]", log);
+            Assert.Contains("Status: 2 of 2 : Installing [Setup]", log);
+            Assert.Contains("Progress: 100%", log);
+            Assert.False(File.Exists(stale));
+            Assert.False(File.Exists(Path.Combine(temp, "reboot.log")));
+            Assert.Empty(CheckForUpdates());
+        }
+
+        [Fact]
+        public void Updater_NothingPending_FailureStops_RebootCodesRestart()
+        {
+            RunUpdater();
+            Assert.Contains("Status: Nothing to do", File.ReadAllText(UpdaterLog));
+
+            Copy("first.exe");
+            Copy("second.exe");
+            File.Copy(Path.Combine(temp, "first.exe"), Path.Combine(temp, "server", "first.exe"));
+            File.Copy(Path.Combine(temp, "second.exe"), Path.Combine(temp, "server", "second.exe"));
+            Serve(Module("First", "1.0", 1, "first.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:3\""),
+                Module("Second", "1.0", 2, "second.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:0\""));
+            CheckForUpdates();
+            RunUpdater();
+            Assert.Equal(new[] { "first.exe /exit:3", "caller.exe -update_completed kFailed -x" }, Ran());
+
+            // A reboot exit code, hex or decimal, is a success that restarts the machine instead of relaunching the caller.
+            File.Delete(Path.Combine(temp, "ran.log"));
+            Serve(Module("First", "1.0", 1, "first.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:16\",\"InstallerRebootExitCode\":\"0x10\""),
+                Module("Second", "1.0", 2, "second.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:17\",\"InstallerRebootExitCode\":\"17\""));
+            CheckForUpdates();
+            RunUpdater();
+            Assert.Equal(new[] { "first.exe /exit:16", "second.exe /exit:17" }, Ran());
+            Assert.Equal("/r /t 0", File.ReadAllText(Path.Combine(temp, "reboot.log")).Trim());
+            Assert.Equal(new[] { "First", "Second" }, UpdaterWorkList.InstalledVersions().Keys.OrderBy(k => k));
+        }
+
+        [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
+        [DllImport("libX11.so.6")] private static extern UIntPtr XStringToKeysym(string name);
+        [DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, UIntPtr keysym);
+        [DllImport("libX11.so.6")] private static extern int XFlush(IntPtr display);
+        [DllImport("libXtst.so.6")] private static extern int XTestFakeKeyEvent(IntPtr display, uint keycode, bool press, UIntPtr delay);
+
+        /// <summary>
+        /// Types a key into the window under the pointer (the screen's centre, where the windows open).
+        /// </summary>
+        private static void PressKey(string key)
+        {
+            IntPtr display = XOpenDisplay(IntPtr.Zero);
+            byte code = XKeysymToKeycode(display, XStringToKeysym(key));
+            XTestFakeKeyEvent(display, code, true, UIntPtr.Zero);
+            XTestFakeKeyEvent(display, code, false, UIntPtr.Zero);
+            XFlush(display);
+        }
+
+        [Fact]
+        public void Updater_CancelConfirmed_RelaunchesCallerCancelled()
+        {
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(temp, "server", "setup.exe"));
+            Serve(Module("Setup", "1.0", 1, "setup.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/sleep:8000\""));
+            CheckForUpdates();
+            Process updater = StartUpdater();
+            for (int i = 0; i < 300 && Ran().Length == 0; i++) System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(1000);
+            PressKey("Escape");
+            System.Threading.Thread.Sleep(1500);
+            PressKey("Return");
+            Assert.True(updater.WaitForExit(30000));
+            Assert.Equal(new[] { "setup.exe /sleep:8000", "caller.exe -update_cancelled -update_completed Cancelled -x" }, Ran());
+        }
+    }
+}
