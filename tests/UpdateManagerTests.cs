@@ -54,6 +54,7 @@ class R { static int Main(string[] a) {
         {
             foreach (Process p in processes)
                 if (!p.HasExited) p.Kill();
+            log4net.LogManager.ResetConfiguration(); // closes the installer's log file before it is removed
             Clean();
             Directory.Delete(temp, true);
             if (!ixtelinExisted && Directory.Exists(Path.Combine(Common, "Ixtelin")) && Directory.GetFileSystemEntries(Path.Combine(Common, "Ixtelin")).Length == 0)
@@ -234,6 +235,160 @@ class R { static int Main(string[] a) {
             PressKey("Return");
             Assert.True(updater.WaitForExit(30000));
             Assert.Equal(new[] { "setup.exe /sleep:8000", "caller.exe -update_cancelled -update_completed Cancelled -x" }, Ran());
+        }
+
+        private static T Open<T>() where T : Form
+        {
+            return Application.OpenForms.OfType<T>().FirstOrDefault();
+        }
+
+        /// <summary>
+        /// Runs show (which opens a modal window) while a timer on this thread takes the steps in turn:
+        /// a step that returns false is tried again at the next tick. True when all steps were taken.
+        /// </summary>
+        private static bool Drive(Action show, params Func<bool>[] steps)
+        {
+            int next = 0, ticks = 0;
+            using (var timer = new Timer { Interval = 100 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    if (++ticks > 600)
+                        foreach (Form form in Application.OpenForms.Cast<Form>().ToList()) form.Close();
+                    else if (next < steps.Length)
+                    {
+                        int i = next++;
+                        if (!steps[i]()) next = i;
+                    }
+                };
+                timer.Start();
+                show();
+            }
+            return next == steps.Length;
+        }
+
+        private static Func<bool> Click(Func<Button> button)
+        {
+            // Clicked after the tick: a window it opens runs its own loop, in which the timer ticks on.
+            return () => { Button b = button(); b.BeginInvoke((Action)b.PerformClick); return true; };
+        }
+
+        /// <summary>
+        /// The shipped manifest, its icon and EULA found beside the program.
+        /// </summary>
+        private static InstallerManifest ShippedManifest()
+        {
+            InstallerManifest manifest = InstallerManifest.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, InstallerManifest.DefaultName));
+            manifest.ProgramIcon = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, manifest.ProgramIcon);
+            manifest.Filename_EULA = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EULA", "IxtelinEULA.rtf");
+            return manifest;
+        }
+
+        [Fact]
+        public void CloudInstaller_ClosesSynapse_ShowsEula_FindsUpdates()
+        {
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(temp, "server", "setup.exe"));
+            Serve(Module("Setup", "1.0", 1, "setup.exe", "\"InstallerType\":\"Executable\""));
+            InstallerManifest manifest = ShippedManifest();
+            File.Copy("/bin/sleep", Path.Combine(temp, "RzSynapse"));
+            Process synapse = Process.Start(Path.Combine(temp, "RzSynapse"), "60");
+            processes.Add(synapse);
+            RzRestartWindow dialog = null;
+            string title = null, eulaText = null;
+            bool result = false;
+
+            Assert.True(Drive(() => result = manifest.Execute(),
+                () => (dialog = Open<RzRestartWindow>()) != null && dialog.lblDescription.Text == manifest.GetText("lblCloseSynapse"),
+                () => { title = dialog.lblTitle.Text; return true; },
+                Click(() => dialog.btnYes),
+                () => dialog.lblDescription.Text == manifest.GetText("lblDescription") && dialog.btnEULA.Visible,
+                Click(() => dialog.btnEULA),
+                () => Open<WndoEULA>() != null,
+                () => { eulaText = Open<WndoEULA>().Controls.Find("rtfEULA", true)[0].Text; return true; },
+                Click(() => Open<WndoEULA>().btnNo),
+                () => Open<WndoEULA>() == null,
+                Click(() => dialog.btnYes)));
+
+            Assert.Equal(manifest.GetText("lblTitle"), title);
+            Assert.Contains("licence agreement", eulaText);
+            Assert.True(synapse.HasExited);
+            Assert.True(result);
+            Assert.Equal(new[] { "-project", "Synapse" }, manifest.UpdaterArguments.Skip(1));
+            Assert.Equal("Setup", UpdaterWorkList.Current.WorkList.Single().UpdateItem.Name);
+        }
+
+        [Fact]
+        public void CloudInstaller_UpToDateOrNetworkDown_QuitsWithoutUpdater()
+        {
+            Serve();
+            foreach (string expected in new[] { "lblUpToDate", "lblNetworkDown" })
+            {
+                if (expected == "lblNetworkDown")
+                    Settings.Default["UpdateServer"] = "http://127.0.0.1:1/";
+                InstallerManifest manifest = ShippedManifest();
+                RzRestartWindow dialog = null;
+                bool result = true;
+                Assert.True(Drive(() => result = manifest.Execute(),
+                    () => (dialog = Open<RzRestartWindow>()) != null && dialog.lblDescription.Text == manifest.GetText("lblDescription"),
+                    Click(() => dialog.btnYes),
+                    () => dialog.lblDescription.Text == manifest.GetText(expected) && !dialog.btnYes.Visible,
+                    Click(() => dialog.btnNo)));
+                Assert.False(result);
+            }
+            Assert.Contains("\r\n", ShippedManifest().GetText("lblNetworkDown"));
+        }
+
+        [Fact]
+        public void UninstallManager_RunsEachSubfolderUninstaller()
+        {
+            string root = Path.Combine(temp, "Uninstallers");
+            Directory.CreateDirectory(Path.Combine(root, "a"));
+            Directory.CreateDirectory(Path.Combine(root, "b"));
+            File.WriteAllText(Path.Combine(root, "a", "RzUninstaller.xml"),
+                "<Uninstaller><Executable>un.exe</Executable><Arguments>/exit:0 /quiet</Arguments></Uninstaller>");
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(root, "a", "un.exe"));
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(root, "a", "decoy.exe"));
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(root, "b", "setup.exe"));
+
+            new UninstallManager().Uninstall(root);
+
+            Assert.Equal(new[] { "setup.exe", "un.exe /exit:0 /quiet" }, Ran().Select(l => l.Trim()).OrderBy(l => l));
+        }
+
+        [Fact]
+        public void TopMostMessageBox_ReturnsTheButtonClicked()
+        {
+            DialogResult ok = DialogResult.None, no = DialogResult.None;
+            Assert.True(Drive(() => ok = TopMostMessageBox.Show("Done", "Title"),
+                () => Open<TopMostMessageBox>() != null,
+                Click(() => (Button)Open<TopMostMessageBox>().Controls.Find("OkButton", false)[0])));
+            Assert.True(Drive(() => no = TopMostMessageBox.Show("Sure?", "Title", MessageBoxButtons.YesNo),
+                () => Open<TopMostMessageBox>() != null,
+                Click(() => (Button)Open<TopMostMessageBox>().Controls.Find("NoButton", false)[0])));
+            Assert.Equal(DialogResult.OK, ok);
+            Assert.Equal(DialogResult.No, no);
+            Assert.Equal(DialogResult.Abort, TopMostMessageBox.Show("?", "Title", MessageBoxButtons.RetryCancel));
+        }
+
+        [Fact]
+        public void InstallerManifest_SampleRoundTrip_BadFilesLoadNull()
+        {
+            string file = Path.Combine(temp, "sample.xml"), copy = Path.Combine(temp, "copy.xml");
+            InstallerManifest.WriteSample(file);
+            InstallerManifest manifest = InstallerManifest.Load(file);
+            Assert.Equal("IXTELIN SURROUND INSTALLER", manifest.GetText("lblTitle"));
+            Assert.StartsWith("Ixtelin Synapse 2.0 Installer", manifest.GetText("lblDescription"));
+            Assert.Equal("?lblNone?", manifest.GetText("lblNone"));
+            Assert.Equal(Storage_Project.Synapse, manifest.Project);
+            Assert.Equal(IxtelinPlugin.VenusPID, manifest.Devices.Single().DevicePID);
+            manifest.Save(copy);
+            Assert.Equal(File.ReadAllText(file), InstallerManifest.Load(copy).XMLSource);
+
+            File.WriteAllText(copy, "<NotAManifest/>");
+            Assert.Null(InstallerManifest.Load(copy));
+            File.WriteAllText(copy, "not xml");
+            Assert.Null(InstallerManifest.Load(copy));
+            Assert.Null(InstallerManifest.Load(Path.Combine(temp, "missing.xml")));
         }
     }
 }
