@@ -123,16 +123,22 @@ class R { static int Main(string[] a) {
         }
 
         /// <summary>
-        /// Starts the built updater with -project Synapse (the stand-in shutdown.exe on the PATH).
+        /// Starts the built program (the stand-in shutdown.exe on the PATH); with the shipped manifest
+        /// beside it, and its config pointing at the stand-in server, when installer is set.
         /// </summary>
-        private Process StartUpdater()
+        private Process StartProgram(string args, bool installer = false)
         {
-            string app = Path.Combine(temp, "app");
-            Directory.CreateDirectory(app);
-            File.Copy(typeof(InstallerManifest).Assembly.Location, Path.Combine(app, "Ixtelin.UpdateManager.exe"), true);
-            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.log4net"), Path.Combine(app, "config.log4net"), true);
-            var info = new ProcessStartInfo(Path.Combine(app, "Ixtelin.UpdateManager.exe"), "-project Synapse") { UseShellExecute = false, WorkingDirectory = app };
-            info.EnvironmentVariables["MONO_PATH"] = AppDomain.CurrentDomain.BaseDirectory;
+            string bin = AppDomain.CurrentDomain.BaseDirectory, app = Path.Combine(temp, "app");
+            Directory.CreateDirectory(Path.Combine(app, "EULA"));
+            var files = new List<string> { "Ixtelin.UpdateManager.exe", "config.log4net" };
+            if (installer)
+                files.AddRange(new[] { "InstallerManifest.xml", "Installer.ico", Path.Combine("EULA", "IxtelinEULA.rtf") });
+            foreach (string file in files)
+                File.Copy(Path.Combine(bin, file), Path.Combine(app, file), true);
+            File.WriteAllText(Path.Combine(app, "Ixtelin.UpdateManager.exe.config"),
+                File.ReadAllText(Path.Combine(bin, "Ixtelin.UpdateManager.exe.config")).Replace("http://127.0.0.1:18080/", (string)Settings.Default["UpdateServer"]));
+            var info = new ProcessStartInfo(Path.Combine(app, "Ixtelin.UpdateManager.exe"), args) { UseShellExecute = false, WorkingDirectory = app };
+            info.EnvironmentVariables["MONO_PATH"] = bin;
             info.EnvironmentVariables["PATH"] = Repo("stubs") + ":" + info.EnvironmentVariables["PATH"];
             info.EnvironmentVariables["IXTELIN_REBOOT_LOG"] = Path.Combine(temp, "reboot.log");
             Process process = Process.Start(info);
@@ -142,7 +148,7 @@ class R { static int Main(string[] a) {
 
         private void RunUpdater()
         {
-            Assert.True(StartUpdater().WaitForExit(60000));
+            Assert.True(StartProgram("-project Synapse").WaitForExit(60000));
         }
 
         [Fact]
@@ -227,7 +233,7 @@ class R { static int Main(string[] a) {
             File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(temp, "server", "setup.exe"));
             Serve(Module("Setup", "1.0", 1, "setup.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/sleep:8000\""));
             CheckForUpdates();
-            Process updater = StartUpdater();
+            Process updater = StartProgram("-project Synapse");
             for (int i = 0; i < 300 && Ran().Length == 0; i++) System.Threading.Thread.Sleep(100);
             System.Threading.Thread.Sleep(1000);
             PressKey("Escape");
@@ -315,6 +321,24 @@ class R { static int Main(string[] a) {
             Assert.True(result);
             Assert.Equal(new[] { "-project", "Synapse" }, manifest.UpdaterArguments.Skip(1));
             Assert.Equal("Setup", UpdaterWorkList.Current.WorkList.Single().UpdateItem.Name);
+        }
+
+        [Fact]
+        public void CloudInstaller_Program_NextStartsTheUpdater()
+        {
+            File.Copy(Path.Combine(temp, "recorder.exe"), Path.Combine(temp, "server", "setup.exe"));
+            Serve(Module("Setup", "1.0", 1, "setup.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:0\""));
+            Process installer = StartProgram("", true);
+            for (int i = 0; i < 300 && !(File.Exists(InstallerLog) && File.ReadAllText(InstallerLog).Contains("Manifest follows")); i++)
+                System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(1500);
+            PressKey("Tab");
+            PressKey("space");
+            Assert.True(installer.WaitForExit(30000));
+            for (int i = 0; i < 300 && Ran().Length == 0; i++) System.Threading.Thread.Sleep(100);
+            Assert.Equal(new[] { "setup.exe /exit:0" }, Ran());
+            for (int i = 0; i < 300 && !File.ReadAllText(UpdaterLog).Contains("LaunchCallerToReload"); i++) System.Threading.Thread.Sleep(100);
+            System.Threading.Thread.Sleep(500);
         }
 
         [Fact]
