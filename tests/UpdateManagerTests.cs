@@ -58,7 +58,7 @@ class R { static int Main(string[] a) {
             Clean();
             Directory.Delete(temp, true);
             if (!ixtelinExisted && Directory.Exists(Path.Combine(Common, "Ixtelin")) && Directory.GetFileSystemEntries(Path.Combine(Common, "Ixtelin")).Length == 0)
-                Directory.Delete(Path.Combine(Common, "Ixtelin"));
+                try { Directory.Delete(Path.Combine(Common, "Ixtelin")); } catch (IOException) { } // the game-list tests may be filling it
         }
 
         private static void Clean()
@@ -123,10 +123,11 @@ class R { static int Main(string[] a) {
         }
 
         /// <summary>
-        /// Starts the built program (the stand-in shutdown.exe on the PATH); with the shipped manifest
-        /// beside it, and its config pointing at the stand-in server, when installer is set.
+        /// Starts the built program (the stand-in shutdown.exe on the PATH), its config pointing at the
+        /// stand-in server and its CleanupDownloadFolder set to cleanup; with the shipped manifest beside
+        /// it when installer is set.
         /// </summary>
-        private Process StartProgram(string args, bool installer = false)
+        private Process StartProgram(string args, bool installer = false, bool cleanup = true)
         {
             string bin = AppDomain.CurrentDomain.BaseDirectory, app = Path.Combine(temp, "app");
             Directory.CreateDirectory(Path.Combine(app, "EULA"));
@@ -136,7 +137,7 @@ class R { static int Main(string[] a) {
             foreach (string file in files)
                 File.Copy(Path.Combine(bin, file), Path.Combine(app, file), true);
             File.WriteAllText(Path.Combine(app, "Ixtelin.UpdateManager.exe.config"),
-                File.ReadAllText(Path.Combine(bin, "Ixtelin.UpdateManager.exe.config")).Replace("http://127.0.0.1:18080/", (string)Settings.Default["UpdateServer"]));
+                File.ReadAllText(Path.Combine(bin, "Ixtelin.UpdateManager.exe.config")).Replace("http://127.0.0.1:18080/", (string)Settings.Default["UpdateServer"]).Replace("True", cleanup.ToString()));
             var info = new ProcessStartInfo(Path.Combine(app, "Ixtelin.UpdateManager.exe"), args) { UseShellExecute = false, WorkingDirectory = app };
             info.EnvironmentVariables["MONO_PATH"] = bin;
             info.EnvironmentVariables["PATH"] = Repo("stubs") + ":" + info.EnvironmentVariables["PATH"];
@@ -146,9 +147,9 @@ class R { static int Main(string[] a) {
             return process;
         }
 
-        private void RunUpdater()
+        private void RunUpdater(bool cleanup = true)
         {
-            Assert.True(StartProgram("-project Synapse").WaitForExit(60000));
+            Assert.True(StartProgram("-project Synapse", false, cleanup).WaitForExit(60000));
         }
 
         [Fact]
@@ -195,8 +196,12 @@ class R { static int Main(string[] a) {
             Serve(Module("First", "1.0", 1, "first.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:3\""),
                 Module("Second", "1.0", 2, "second.exe", "\"InstallerType\":\"Executable\",\"InstallerArguments\":\"/exit:0\""));
             CheckForUpdates();
-            RunUpdater();
+            string kept = Path.Combine(ProjectFolder, "ProductUpdates", "Downloads", "kept.tmp");
+            Directory.CreateDirectory(Path.GetDirectoryName(kept));
+            File.WriteAllText(kept, "");
+            RunUpdater(false);
             Assert.Equal(new[] { "first.exe /exit:3", "caller.exe -update_completed kFailed -x" }, Ran());
+            Assert.True(File.Exists(kept));
 
             // A reboot exit code, hex or decimal, is a success that restarts the machine instead of relaunching the caller.
             File.Delete(Path.Combine(temp, "ran.log"));
