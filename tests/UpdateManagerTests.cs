@@ -214,6 +214,20 @@ class R { static int Main(string[] a) {
             Assert.Equal(new[] { "First", "Second" }, UpdaterWorkList.InstalledVersions().Keys.OrderBy(k => k));
         }
 
+        [Fact]
+        public void AdminHelper_RunsLaunchesSentOverItsPipe()
+        {
+            string pipe = "um-test-" + Guid.NewGuid().ToString("N");
+            StartProgram("-admin " + pipe + " -project Synapse");
+            using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.InOut))
+            {
+                client.Connect(30000);
+                new StreamWriter(client) { AutoFlush = true }.Write(Copy("setup.exe") + "\n/exit:5\n" + temp + "\nTrue\n");
+                Assert.Equal("5", new StreamReader(client).ReadLine());
+            }
+            Assert.Equal(new[] { "setup.exe /exit:5" }, Ran());
+        }
+
         [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
         [DllImport("libX11.so.6")] private static extern UIntPtr XStringToKeysym(string name);
         [DllImport("libX11.so.6")] private static extern byte XKeysymToKeycode(IntPtr display, UIntPtr keysym);
