@@ -16,14 +16,8 @@ namespace Ixtelin.WPF.Library.MVVM.Threading
 
 		public static void Invoke(Action action)
 		{
-			if (UIDispatcher.CheckAccess())
-			{
-				action();
-			}
-			else
-			{
-				UIDispatcher.Invoke(action);
-			}
+			// Dispatcher.Invoke runs the action at once when called on the UI thread.
+			UIDispatcher.Invoke(action);
 		}
 
 		public static void CheckBeginInvokeOnUI(Action action)
