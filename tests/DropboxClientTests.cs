@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Diagnostics;
 using System.IO;
@@ -149,12 +150,14 @@ namespace Ixtelin.Tests
             Assert.Equal(HttpSendErrorCode.Success, client.DownLoadFile("dropbox", "/files/save.dat", Path.Combine(local, "down")).nErrorCode);
             AssertSameFile(file, Path.Combine(local, "down", "save.dat"));
 
-            int progress = 0;
-            client.HttpSendProgress += (s, e) => progress++;
+            var progress = new List<int>();
+            client.HttpSendProgress += (s, e) => progress.Add(e.ProgressPercentage);
             Assert.Equal(HttpSendErrorCode.Success, WaitComplete(() => client.UploadFileSync("dropbox", "/files/async.dat", file)).nErrorCode);
+            Assert.Equal(100, progress.Last());
             Assert.Equal(HttpSendErrorCode.Success, WaitComplete(() => client.DownLoadFileSync("dropbox", "/files/async.dat", Path.Combine(local, "down"))).nErrorCode);
             AssertSameFile(file, Path.Combine(local, "down", "async.dat"));
-            Assert.True(progress > 0);
+            Assert.Equal(100, progress.Last());
+            Assert.True(progress.Max() <= 100);
         }
 
         [Fact]

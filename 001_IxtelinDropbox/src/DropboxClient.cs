@@ -626,8 +626,6 @@ namespace Ixtelin.Dropbox
 
         protected void OnHttpSendProgress(HttpSendProgressEventArgs args)
         {
-            args.ProgressPercentage *= 2;
-
             var handler = HttpSendProgress;
             if (handler != null)
                 handler(this, args);
