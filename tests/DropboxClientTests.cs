@@ -18,8 +18,7 @@ namespace Ixtelin.Tests
     {
         public const string Token = "stand-in-token";
         public const long Quota = 64 * 1024 * 1024;
-        public static readonly string Booster = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "GameBooster2");
+        public static readonly string Booster = Path.Combine(IxtelinFolder.Location, "GameBooster2");
         private static readonly string TokenFile = Path.Combine(Booster, "Dropbox.xml");
         private readonly string Folder = Path.Combine(Path.GetTempPath(), "dropbox-" + Guid.NewGuid().ToString("N"));
         private readonly bool boosterExisted = Directory.Exists(Booster);
@@ -44,6 +43,7 @@ namespace Ixtelin.Tests
             if (!boosterExisted) Directory.Delete(Booster, true);
             else if (tokenFileBefore != null) File.WriteAllBytes(TokenFile, tokenFileBefore);
             else File.Delete(TokenFile);
+            IxtelinFolder.RemoveIfLeftEmpty();
         }
     }
 

@@ -11,8 +11,7 @@ namespace Ixtelin.Tests
     /// </summary>
     public class MGLInstallerTests : IDisposable
     {
-        private static readonly string Folder = Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Ixtelin", "GameScanner");
+        private static readonly string Folder = Path.Combine(IxtelinFolder.Location, "GameScanner");
         private static readonly string[] Names = { "MasterGameList.xml", "MasterGameListExt.xml" };
         private readonly string backup = Path.Combine(Path.GetTempPath(), "mgl-backup-" + Guid.NewGuid().ToString("N"));
         private readonly bool folderExisted = Directory.Exists(Folder);
@@ -36,6 +35,7 @@ namespace Ixtelin.Tests
             Directory.Delete(backup, true);
             if (!folderExisted && Directory.Exists(Folder) && Directory.GetFileSystemEntries(Folder).Length == 0)
                 Directory.Delete(Folder);
+            IxtelinFolder.RemoveIfLeftEmpty();
         }
 
         private static void RunInstaller()

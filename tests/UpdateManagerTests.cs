@@ -24,10 +24,10 @@ namespace Ixtelin.Tests
     public class UpdateManagerTests : IDisposable
     {
         private static readonly string Common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-        private static readonly string ProjectFolder = Path.Combine(Common, "Ixtelin", "Synapse");
+        private static readonly string ProjectFolder = Path.Combine(IxtelinFolder.Location, "Synapse");
         private static readonly string UpdaterLog = Path.Combine(Common, "IxtelinUpdateManager.log");
         private static readonly string InstallerLog = Path.Combine(Common, "IxtelinSurround.log");
-        private readonly bool ixtelinExisted = Directory.Exists(Path.Combine(Common, "Ixtelin"));
+        private static readonly string[] Kept = { ProjectFolder, UpdaterLog, InstallerLog }; // set aside while the tests run
         private readonly string temp = Path.Combine(Path.GetTempPath(), "um-" + Guid.NewGuid().ToString("N"));
         private readonly List<Process> processes = new List<Process>();
 
@@ -42,6 +42,7 @@ class R { static int Main(string[] a) {
         public UpdateManagerTests()
         {
             Directory.CreateDirectory(Path.Combine(temp, "server"));
+            foreach (string path in Kept) Move(path, path + ".before-tests");
             Clean();
             var results = new CSharpCodeProvider().CompileAssemblyFromSource(
                 new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(temp, "recorder.exe") },
@@ -56,9 +57,9 @@ class R { static int Main(string[] a) {
                 if (!p.HasExited) p.Kill();
             log4net.LogManager.ResetConfiguration(); // closes the installer's log file before it is removed
             Clean();
+            foreach (string path in Kept) Move(path + ".before-tests", path);
             Directory.Delete(temp, true);
-            if (!ixtelinExisted && Directory.Exists(Path.Combine(Common, "Ixtelin")) && Directory.GetFileSystemEntries(Path.Combine(Common, "Ixtelin")).Length == 0)
-                try { Directory.Delete(Path.Combine(Common, "Ixtelin")); } catch (IOException) { } // the game-list tests may be filling it
+            IxtelinFolder.RemoveIfLeftEmpty();
         }
 
         private static void Clean()
@@ -67,6 +68,12 @@ class R { static int Main(string[] a) {
             if (Directory.Exists(ProjectFolder)) Directory.Delete(ProjectFolder, true);
             File.Delete(UpdaterLog);
             File.Delete(InstallerLog);
+        }
+
+        private static void Move(string from, string to)
+        {
+            if (File.Exists(from)) File.Move(from, to);
+            else if (Directory.Exists(from)) Directory.Move(from, to);
         }
 
         private static string Repo(string path)
@@ -219,13 +226,15 @@ class R { static int Main(string[] a) {
         {
             string pipe = "um-test-" + Guid.NewGuid().ToString("N");
             StartProgram("-admin " + pipe + " -project Synapse");
-            using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.InOut))
-            {
-                client.Connect(30000);
-                new StreamWriter(client) { AutoFlush = true }.Write(Copy("setup.exe") + "\n/exit:5\n" + temp + "\nTrue\n");
-                Assert.Equal("5", new StreamReader(client).ReadLine());
-            }
-            Assert.Equal(new[] { "setup.exe /exit:5" }, Ran());
+            string setup = Copy("setup.exe");
+            for (int i = 0; i < 10; i++)
+                using (var client = new System.IO.Pipes.NamedPipeClientStream(".", pipe, System.IO.Pipes.PipeDirection.InOut))
+                {
+                    client.Connect(30000);
+                    new StreamWriter(client) { AutoFlush = true }.Write(setup + "\n/exit:" + i + "\n" + temp + "\nTrue\n");
+                    Assert.Equal(i.ToString(), new StreamReader(client).ReadLine());
+                }
+            Assert.Equal(Enumerable.Range(0, 10).Select(i => "setup.exe /exit:" + i), Ran());
         }
 
         [DllImport("libX11.so.6")] private static extern IntPtr XOpenDisplay(IntPtr name);
@@ -299,14 +308,12 @@ class R { static int Main(string[] a) {
         }
 
         /// <summary>
-        /// The shipped manifest, its icon and EULA found beside the program.
+        /// The shipped manifest, as the program started from its build folder loads it.
         /// </summary>
         private static InstallerManifest ShippedManifest()
         {
-            InstallerManifest manifest = InstallerManifest.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, InstallerManifest.DefaultName));
-            manifest.ProgramIcon = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, manifest.ProgramIcon);
-            manifest.Filename_EULA = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "EULA", "IxtelinEULA.rtf");
-            return manifest;
+            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            return InstallerManifest.Load(InstallerManifest.DefaultName);
         }
 
         [Fact]

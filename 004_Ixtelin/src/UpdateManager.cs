@@ -506,7 +506,7 @@ namespace Ixtelin
                     string args = "-admin " + Utilities.RUMNamedPipeName;
                     string str = args + " -project " + Singleton<MainStorage>.Instance.Project.ToString();
                     ProcessStartInfo processStartInfo = Utilities.MakeProcessStartInfo(Util.GetProcessExeName(), str, "", true);
-                    this.adminSubProcess = Process.Start(processStartInfo);
+                    this.adminSubProcess = Utilities.AdminHelper = Process.Start(processStartInfo);
                     if (this.adminSubProcess != null && !this.adminSubProcess.HasExited)
                         return;
                     _logger.Debug("{0}: Failed to launch elevated Update Manager process; cancel all updates", new object[1]

@@ -29,6 +29,11 @@ namespace Ixtelin.UpdateManagerUI
         /// </summary>
         public static readonly string RUMNamedPipeName = "IxtelinUpdateManager." + Process.GetCurrentProcess().Id;
 
+        /// <summary>
+        /// The elevated Update Manager this process started on RUMNamedPipeName; null when it started none.
+        /// </summary>
+        public static Process AdminHelper { get; set; }
+
         public static bool IsAnAdministrator()
         {
             return new WindowsPrincipal(WindowsIdentity.GetCurrent()).IsInRole(WindowsBuiltInRole.Administrator);
@@ -46,11 +51,13 @@ namespace Ixtelin.UpdateManagerUI
 
         /// <summary>
         /// Starts file with args in folder and, if wait, waits for its exit code. When admin is
-        /// asked for and this process is no administrator, the elevated Update Manager runs it.
+        /// asked for and this process is no administrator, the elevated Update Manager runs it, or,
+        /// when this process started none, it is started elevated.
         /// </summary>
         public static RzProcess LaunchApp(string file, string args, string folder, bool admin, bool wait)
         {
-            if (admin && !IsAnAdministrator())
+            bool elevate = admin && !IsAnAdministrator();
+            if (elevate && AdminHelper != null)
             {
                 using (var pipe = new NamedPipeClientStream(".", RUMNamedPipeName, PipeDirection.InOut))
                 {
@@ -64,7 +71,7 @@ namespace Ixtelin.UpdateManagerUI
                 }
             }
             var result = new RzProcess();
-            using (Process process = Process.Start(MakeProcessStartInfo(file, args, folder, false)))
+            using (Process process = Process.Start(MakeProcessStartInfo(file, args, folder, elevate)))
             {
                 if (wait)
                 {
@@ -80,11 +87,14 @@ namespace Ixtelin.UpdateManagerUI
         /// </summary>
         public static void ServeAdminLaunches(string pipeName)
         {
+            var next = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2);
             while (true)
             {
-                using (var pipe = new NamedPipeServerStream(pipeName, PipeDirection.InOut))
+                using (var pipe = next)
                 {
                     pipe.WaitForConnection();
+                    // The next instance listens before this one is closed, so a launch sent meanwhile waits for it.
+                    next = new NamedPipeServerStream(pipeName, PipeDirection.InOut, 2);
                     var reader = new StreamReader(pipe);
                     int exitCode = -1;
                     try
