@@ -18,15 +18,15 @@ namespace Ixtelin.Tests
     {
         public const string Token = "stand-in-token";
         public const long Quota = 64 * 1024 * 1024;
-        public static readonly string Booster = Path.Combine(IxtelinFolder.Location, "GameBooster2");
+        public static readonly string Booster = Path.Combine(MachineState.IxtelinFolder, "GameBooster2");
         private static readonly string TokenFile = Path.Combine(Booster, "Dropbox.xml");
         private readonly string Folder = Path.Combine(Path.GetTempPath(), "dropbox-" + Guid.NewGuid().ToString("N"));
         private readonly bool boosterExisted = Directory.Exists(Booster);
-        private readonly byte[] tokenFileBefore = File.Exists(TokenFile) ? File.ReadAllBytes(TokenFile) : null;
         private readonly Process server;
 
         public DropboxStandIn()
         {
+            MachineState.SetAside(TokenFile);
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "dropbox_stub.py"))) dir = Path.GetDirectoryName(dir);
             int port = new Uri(ConfigurationManager.AppSettings["Dropbox.ApiBase"]).Port;
@@ -41,9 +41,12 @@ namespace Ixtelin.Tests
             server.WaitForExit();
             Directory.Delete(Folder, true);
             if (!boosterExisted) Directory.Delete(Booster, true);
-            else if (tokenFileBefore != null) File.WriteAllBytes(TokenFile, tokenFileBefore);
-            else File.Delete(TokenFile);
-            IxtelinFolder.RemoveIfLeftEmpty();
+            else
+            {
+                File.Delete(TokenFile);
+                MachineState.PutBack(TokenFile);
+            }
+            MachineState.RemoveIxtelinFolderIfLeftEmpty();
         }
     }
 

@@ -11,17 +11,14 @@ namespace Ixtelin.Tests
     /// </summary>
     public class MGLInstallerTests : IDisposable
     {
-        private static readonly string Folder = Path.Combine(IxtelinFolder.Location, "GameScanner");
+        private static readonly string Folder = Path.Combine(MachineState.IxtelinFolder, "GameScanner");
         private static readonly string[] Names = { "MasterGameList.xml", "MasterGameListExt.xml" };
-        private readonly string backup = Path.Combine(Path.GetTempPath(), "mgl-backup-" + Guid.NewGuid().ToString("N"));
         private readonly bool folderExisted = Directory.Exists(Folder);
 
         public MGLInstallerTests()
         {
-            Directory.CreateDirectory(backup);
             foreach (string name in Names)
-                if (File.Exists(Path.Combine(Folder, name)))
-                    File.Move(Path.Combine(Folder, name), Path.Combine(backup, name));
+                MachineState.SetAside(Path.Combine(Folder, name));
         }
 
         public void Dispose()
@@ -30,12 +27,11 @@ namespace Ixtelin.Tests
             {
                 string file = Path.Combine(Folder, name);
                 if (File.Exists(file)) File.Delete(file);
-                if (File.Exists(Path.Combine(backup, name))) File.Move(Path.Combine(backup, name), file);
+                MachineState.PutBack(file);
             }
-            Directory.Delete(backup, true);
             if (!folderExisted && Directory.Exists(Folder) && Directory.GetFileSystemEntries(Folder).Length == 0)
                 Directory.Delete(Folder);
-            IxtelinFolder.RemoveIfLeftEmpty();
+            MachineState.RemoveIxtelinFolderIfLeftEmpty();
         }
 
         private static void RunInstaller()

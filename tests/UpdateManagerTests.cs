@@ -24,7 +24,7 @@ namespace Ixtelin.Tests
     public class UpdateManagerTests : IDisposable
     {
         private static readonly string Common = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-        private static readonly string ProjectFolder = Path.Combine(IxtelinFolder.Location, "Synapse");
+        private static readonly string ProjectFolder = Path.Combine(MachineState.IxtelinFolder, "Synapse");
         private static readonly string UpdaterLog = Path.Combine(Common, "IxtelinUpdateManager.log");
         private static readonly string InstallerLog = Path.Combine(Common, "IxtelinSurround.log");
         private static readonly string[] Kept = { ProjectFolder, UpdaterLog, InstallerLog }; // set aside while the tests run
@@ -42,7 +42,7 @@ class R { static int Main(string[] a) {
         public UpdateManagerTests()
         {
             Directory.CreateDirectory(Path.Combine(temp, "server"));
-            foreach (string path in Kept) Move(path, path + ".before-tests");
+            foreach (string path in Kept) MachineState.SetAside(path);
             Clean();
             var results = new CSharpCodeProvider().CompileAssemblyFromSource(
                 new CompilerParameters { GenerateExecutable = true, OutputAssembly = Path.Combine(temp, "recorder.exe") },
@@ -57,9 +57,9 @@ class R { static int Main(string[] a) {
                 if (!p.HasExited) p.Kill();
             log4net.LogManager.ResetConfiguration(); // closes the installer's log file before it is removed
             Clean();
-            foreach (string path in Kept) Move(path + ".before-tests", path);
+            foreach (string path in Kept) MachineState.PutBack(path);
             Directory.Delete(temp, true);
-            IxtelinFolder.RemoveIfLeftEmpty();
+            MachineState.RemoveIxtelinFolderIfLeftEmpty();
         }
 
         private static void Clean()
@@ -68,12 +68,6 @@ class R { static int Main(string[] a) {
             if (Directory.Exists(ProjectFolder)) Directory.Delete(ProjectFolder, true);
             File.Delete(UpdaterLog);
             File.Delete(InstallerLog);
-        }
-
-        private static void Move(string from, string to)
-        {
-            if (File.Exists(from)) File.Move(from, to);
-            else if (Directory.Exists(from)) Directory.Move(from, to);
         }
 
         private static string Repo(string path)
