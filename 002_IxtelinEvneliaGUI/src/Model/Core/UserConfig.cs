@@ -1,6 +1,6 @@
+using Ixtelin.WPF.Library.Helper;
 using System;
 using System.IO;
-using System.Xml.Serialization;
 
 namespace Ixtelin.Evnelia.Model.Core
 {
@@ -24,14 +24,7 @@ namespace Ixtelin.Evnelia.Model.Core
 
 		public static UserConfig Load()
 		{
-			if (!File.Exists(ConfigFile))
-			{
-				return new UserConfig();
-			}
-			using (FileStream stream = File.OpenRead(ConfigFile))
-			{
-				return (UserConfig)new XmlSerializer(typeof(UserConfig)).Deserialize(stream);
-			}
+			return File.Exists(ConfigFile) ? XmlHelper.DeserializeFromFile<UserConfig>(ConfigFile) : new UserConfig();
 		}
 	}
 }
