@@ -22,11 +22,26 @@ namespace Ixtelin.Tests
         private static readonly string TokenFile = Path.Combine(Booster, "Dropbox.xml");
         private readonly string Folder = Path.Combine(Path.GetTempPath(), "dropbox-" + Guid.NewGuid().ToString("N"));
         private readonly bool boosterExisted = Directory.Exists(Booster);
-        private readonly Process server;
+        private Process server;
 
         public DropboxStandIn()
         {
             MachineState.SetAside(TokenFile);
+            Start();
+        }
+
+        /// <summary>
+        /// Stops the server and starts it again: chunked uploads in progress are forgotten, as when they expire.
+        /// </summary>
+        public void Restart()
+        {
+            server.Kill();
+            server.WaitForExit();
+            Start();
+        }
+
+        private void Start()
+        {
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "stubs", "dropbox_stub.py"))) dir = Path.GetDirectoryName(dir);
             int port = new Uri(ConfigurationManager.AppSettings["Dropbox.ApiBase"]).Port;
@@ -60,8 +75,11 @@ namespace Ixtelin.Tests
         private readonly DropboxClient client = new DropboxClient(Account, "app-key", "app-secret", "http://127.0.0.1/callback");
         private readonly string local = Path.Combine(Path.GetTempPath(), "dropbox-local-" + Guid.NewGuid().ToString("N"));
 
-        public DropboxClientTests()
+        private readonly DropboxStandIn standIn;
+
+        public DropboxClientTests(DropboxStandIn standIn)
         {
+            this.standIn = standIn;
             Directory.CreateDirectory(local);
             DropboxProperty.Save(Account, DropboxStandIn.Token, "1");
         }
@@ -109,6 +127,10 @@ namespace Ixtelin.Tests
             Assert.True(cleared);
             Assert.False(client.IsLogin(Account));
             Assert.Equal(string.Empty, DropboxProperty.Get(Account).strAccessToken);
+
+            DropboxProperty.Save(Account, DropboxStandIn.Token, "1");
+            DropboxProperty.ClearSession(Account);
+            Assert.False(DropboxProperty.isLogin(Account));
         }
 
         [Fact]
@@ -200,6 +222,23 @@ namespace Ixtelin.Tests
         }
 
         [Fact]
+        public void EmptyRemoteFolder_DownloadAndResumedUpload_Succeed()
+        {
+            File.WriteAllText(Path.Combine(local, "Empty.xml"), new GameSaveSyncInfo("1", "Empty", DateTime.Now, DateTime.Now, 0).ToString());
+            Assert.Equal(HttpSendErrorCode.Success, client.UploadFile("dropbox", "/saves/Empty/Empty.xml", Path.Combine(local, "Empty.xml")).nErrorCode);
+            Assert.Equal(HttpSendErrorCode.Success, client.CreateFolder("dropbox", "/saves/Empty/none").nErrorCode);
+            string down = Path.Combine(local, "down");
+            Assert.Equal(HttpSendErrorCode.Success, WaitComplete(() => client.DownLoadDirecrorySync("dropbox", "/saves/Empty", down)).nErrorCode);
+            Assert.True(Directory.Exists(Path.Combine(down, "none")));
+
+            WriteFile(Path.Combine("Resume", "slot1.sav"), 3000);
+            Directory.CreateDirectory(Path.Combine(local, "Resume", "none"));
+            Assert.Equal(HttpSendErrorCode.Success, client.CreateFolder("dropbox", "/saves/Resume_temp/none").nErrorCode);
+            Assert.Equal(HttpSendErrorCode.Success, WaitComplete(() => client.ChunkedUpLoadDirecroryAsync("dropbox", "/saves/Resume", Path.Combine(local, "Resume"), true)).nErrorCode);
+            Assert.Equal(3000, client.GetMetaData("dropbox", "/saves/Resume/slot1.sav").Data.Single().FileSize);
+        }
+
+        [Fact]
         public void UploadDirectory_OverQuota_SpaceNotEnough()
         {
             using (var stream = File.Create(Path.Combine(local, "huge.sav"))) stream.SetLength(DropboxStandIn.Quota + 1);
@@ -265,6 +304,15 @@ namespace Ixtelin.Tests
             Assert.Equal(HttpSendErrorCode.Success, client.ChunkedUploadFile("dropbox", "/cancel/b.dat", file, true).nErrorCode);
             Assert.Equal(HttpSendErrorCode.Success, client.DownLoadFile("dropbox", "/cancel/b.dat", Path.Combine(local, "down")).nErrorCode);
             AssertSameFile(file, Path.Combine(local, "down", "b.dat"));
+
+            // A resumed upload whose upload_id the server no longer knows starts over.
+            client.HttpSendProgress += (s, e) => client.CancelAnsyFile();
+            Assert.Equal(ResultType.Canceled, WaitComplete(() => client.ChunkedUploadFileAsync("dropbox", "/cancel/c.dat", file, false)).status);
+            standIn.Restart();
+            client.ResetEvent();
+            Assert.Equal(HttpSendErrorCode.Success, client.ChunkedUploadFile("dropbox", "/cancel/c.dat", file, true).nErrorCode);
+            Assert.Equal(HttpSendErrorCode.Success, client.DownLoadFile("dropbox", "/cancel/c.dat", Path.Combine(local, "down")).nErrorCode);
+            AssertSameFile(file, Path.Combine(local, "down", "c.dat"));
         }
 
         [Fact]
@@ -297,6 +345,10 @@ namespace Ixtelin.Tests
 
             Assert.Equal(new object[] { "42", "Game", info.SyncedDateTime, info.SyncedSavesDateTime, 123456789012L },
                 new object[] { read.UID, read.GameName, read.SyncedDateTime, read.SyncedSavesDateTime, read.GameSavesSize });
+
+            read = new GameSaveSyncInfo(new GameSaveSyncInfo("42", "Game", null, null, 0).ToString());
+            Assert.Null(read.SyncedDateTime);
+            Assert.Null(read.SyncedSavesDateTime);
         }
     }
 }

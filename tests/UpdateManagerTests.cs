@@ -365,10 +365,12 @@ class R { static int Main(string[] a) {
         public void CloudInstaller_UpToDateOrNetworkDown_QuitsWithoutUpdater()
         {
             Serve();
-            foreach (string expected in new[] { "lblUpToDate", "lblNetworkDown" })
+            string server = (string)Settings.Default["UpdateServer"];
+            File.WriteAllText(Path.Combine(temp, "server", "modules"), "<html>busy</html>"); // what the server answers under files/
+            foreach (var check in new[] { Tuple.Create(server, "lblUpToDate"), Tuple.Create(server + "files/", "lblNetworkDown"), Tuple.Create("http://127.0.0.1:1/", "lblNetworkDown") })
             {
-                if (expected == "lblNetworkDown")
-                    Settings.Default["UpdateServer"] = "http://127.0.0.1:1/";
+                Settings.Default["UpdateServer"] = check.Item1;
+                string expected = check.Item2;
                 InstallerManifest manifest = ShippedManifest();
                 RzRestartWindow dialog = null;
                 bool result = true;

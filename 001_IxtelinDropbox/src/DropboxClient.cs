@@ -490,9 +490,10 @@ namespace Ixtelin.Dropbox
         {
             _CancleAnsyFile = true;
 
-            if (_httpWebRequest != null)
+            HttpWebRequest request = _httpWebRequest;
+            if (request != null)
             {
-                _httpWebRequest.Abort();
+                request.Abort();
                 _httpWebRequest = null;
             }
         }
@@ -544,7 +545,7 @@ namespace Ixtelin.Dropbox
         private Uri GetOAuthUrl()
         {
             string querystring = "response_type=code";
-            if (this.CallbackUrl != string.Empty)
+            if (!string.IsNullOrEmpty(this.CallbackUrl))
             {
                 querystring = querystring + "&redirect_uri=" + Uri.EscapeDataString(this.CallbackUrl);
             }
@@ -753,7 +754,7 @@ namespace Ixtelin.Dropbox
                             bool deleted = false;
                             try
                             {
-                                deleted = ((bool)ob["is_deleted"]);
+                                deleted = ((bool)oCon["is_deleted"]);
                             }
                             catch { }
                             if (deleted)
@@ -765,7 +766,7 @@ namespace Ixtelin.Dropbox
                             MetaDataInfo ret = new MetaDataInfo();
                             ret.isDir = (bool)oCon["is_dir"];
                             ret.FilePath = (string)oCon["path"];
-                            ret.FileSize = (int)oCon["bytes"];
+                            ret.FileSize = (long)oCon["bytes"];
                             resultList.Add(ret);
                         }
                     }
@@ -782,12 +783,12 @@ namespace Ixtelin.Dropbox
                             MetaDataInfo ret = new MetaDataInfo();
                             ret.isDir = (bool)ob["is_dir"];
                             ret.FilePath = (string)ob["path"];
-                            ret.FileSize = (int)ob["bytes"];
+                            ret.FileSize = (long)ob["bytes"];
                             resultList.Add(ret);
                         }
                     }
                     
-                    if (resultList.Count > 0)
+                    if (resultList.Count > 0 || blIsDir)
                     {
                         return new HttpSendResult<IEnumerable<MetaDataInfo>>(resultList.AsEnumerable<MetaDataInfo>());
                     }
@@ -962,9 +963,9 @@ namespace Ixtelin.Dropbox
             if (result.nErrorCode == HttpSendErrorCode.Success)
             {
                 this.DeletePath(parameter.Root, parameter.DropboxDirectory);
-                this.MovePath(parameter.Root, strTempDirectory, parameter.DropboxDirectory);
+                HttpSendResult moveResult = this.MovePath(parameter.Root, strTempDirectory, parameter.DropboxDirectory);
 
-                this.OnHttpSendComplete(HttpSendResult.Success);
+                this.OnHttpSendComplete(moveResult);
             }
             else
             {
@@ -1027,9 +1028,9 @@ namespace Ixtelin.Dropbox
             if (result.nErrorCode == HttpSendErrorCode.Success)
             {
                 this.DeletePath(parameter.Root, parameter.DropboxDirectory);
-                this.MovePath(parameter.Root, strTempDirectory, parameter.DropboxDirectory);
+                HttpSendResult moveResult = this.MovePath(parameter.Root, strTempDirectory, parameter.DropboxDirectory);
 
-                OnHttpSendComplete(HttpSendResult.Success);
+                OnHttpSendComplete(moveResult);
             }
             else
             {
@@ -1337,7 +1338,13 @@ namespace Ixtelin.Dropbox
             {
                 offset = -1;
                 HttpSendResult getOffsetResult = ChunkedUpload(ref upload_id, ref offset, new byte[0], null);
-                if (getOffsetResult.nErrorCode != HttpSendErrorCode.UploadOffsetIncorrect)
+                if (getOffsetResult.nErrorCode == HttpSendErrorCode.UploadIDNotExistOrExpired)
+                {
+                    SafeWriteWarningLog(methodInfo, "断点续传时获取upload_id无效，重新上传！");
+                    offset = 0;
+                    record.UploadID = upload_id = "";
+                }
+                else if (getOffsetResult.nErrorCode != HttpSendErrorCode.UploadOffsetIncorrect)
                 {
                     getOffsetResult.strDescription = getOffsetResult.strDescription + "get offset failed, " + getOffsetResult.strDescription;
                     SafeWriteWarningLog(methodInfo, "end by get offset failed");
@@ -1430,6 +1437,7 @@ namespace Ixtelin.Dropbox
                 {
                     break;
                 }
+                Thread.Sleep(TimeSpan.FromSeconds(3));
                 SafeWriteErrorLog(methodInfo, string.Format("commit redo by {0}", commitResult.strDescription));
             }
 
@@ -1822,7 +1830,7 @@ namespace Ixtelin.Dropbox
                             tryTimes = 0;
                             fs.Write(ret.Data, 0, ret.Data.Length);
                         }
-                    } while (fs.Position < totalSize - 1);
+                    } while (fs.Position < totalSize);
 
                     SafeWriteInfoLog(methodInfo, "end success");
                     return HttpSendResult.Success;

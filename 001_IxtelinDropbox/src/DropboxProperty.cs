@@ -127,7 +127,7 @@ namespace Ixtelin.Dropbox
         public static void ClearSession(string strAccount)
         {
             PropertyData result = Get(strAccount);
-            if (string.IsNullOrEmpty(result.strAccessToken))
+            if (!string.IsNullOrEmpty(result.strAccessToken))
             {
                 ClearSession();
             }
@@ -188,7 +188,7 @@ namespace Ixtelin.Dropbox
         /// 安全方式写日志
         /// </summary>
         /// <param name="message">message</param>
-        private static void SafeWriteErrorLog(string message)
+        internal static void SafeWriteErrorLog(string message)
         {
             try
             {
@@ -244,7 +244,10 @@ namespace Ixtelin.Dropbox
                 XmlHelper.Serialize(path, bindTime);  
                   
             }
-            catch { }
+            catch (Exception ex)
+            {
+                DropboxProperty.SafeWriteErrorLog("DropboxEvneliaBindTime.Save " + ex.Message);
+            }
         }
 
         private static string GameSavesPath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + @"\Ixtelin\GameBooster2\GameSaves\";
@@ -347,7 +350,7 @@ namespace Ixtelin.Dropbox
     {
         public string FilePath; // 文件路径
         public bool isDir;      // 是否是文件夹
-        public Int32 FileSize;  // 文件大小 
+        public long FileSize;   // 文件大小 
 
         /// <summary>
         /// 构造函数
@@ -355,7 +358,7 @@ namespace Ixtelin.Dropbox
         /// <param name="filepath"></param>
         /// <param name="filesize"></param>
         /// <param name="isdir"></param>
-        public MetaDataInfo(string filepath, Int32 filesize, bool isdir)
+        public MetaDataInfo(string filepath, long filesize, bool isdir)
         {
             this.FilePath = filepath;
             this.isDir = isdir;

@@ -28,8 +28,8 @@ namespace Ixtelin.Dropbox
             XElement xe = XElement.Parse(xmlElement);
             this.UID = (string)xe.Element("UID");
             this.GameName = (string)xe.Element("GameName");
-            this.SyncedDateTime = (DateTime?)xe.Element("SyncedDateTime");
-            this.SyncedSavesDateTime = (DateTime?)xe.Element("SyncedSavesDateTime");
+            this.SyncedDateTime = string.IsNullOrEmpty((string)xe.Element("SyncedDateTime")) ? null : (DateTime?)xe.Element("SyncedDateTime");
+            this.SyncedSavesDateTime = string.IsNullOrEmpty((string)xe.Element("SyncedSavesDateTime")) ? null : (DateTime?)xe.Element("SyncedSavesDateTime");
             this.GameSavesSize = (long)xe.Element("GameSavesSize");
         }
 

@@ -65,10 +65,10 @@ namespace Ixtelin.Dropbox
         }
 
         public HttpSendResult(HttpSendResult baseResult)
-            : base(baseResult.status, baseResult.nErrorCode, baseResult.strDescription, baseResult.OnlyKey) { }
+            : base(baseResult.status, baseResult.nErrorCode, baseResult.HttpStatusCode, baseResult.strDescription, baseResult.OnlyKey) { }
 
         public HttpSendResult(HttpSendResult baseResult, T data)
-            : base(baseResult.status, baseResult.nErrorCode, baseResult.strDescription, baseResult.OnlyKey) { Data = data; }
+            : base(baseResult.status, baseResult.nErrorCode, baseResult.HttpStatusCode, baseResult.strDescription, baseResult.OnlyKey) { Data = data; }
 
         public HttpSendResult(ResultType type, HttpSendErrorCode nCode, string strDes, string onlykey)
             : base(type, nCode, strDes, onlykey) { }

@@ -82,6 +82,13 @@ namespace Ixtelin.Dropbox
             CallingConvention = CallingConvention.StdCall)]
         public static extern bool DeleteUrlCacheEntry(
             IntPtr lpszUrlName);
+        //关闭缓存条目枚举
+        [DllImport(@"wininet",
+            SetLastError = true,
+            EntryPoint = "FindCloseUrlCache",
+            CallingConvention = CallingConvention.StdCall)]
+        public static extern bool FindCloseUrlCache(
+            IntPtr hEnumHandle);
         //
         [DllImport(@"wininet",
         SetLastError = true,
@@ -144,6 +151,7 @@ namespace Ixtelin.Dropbox
                     }
                 }
             } while (true);
+            FindCloseUrlCache(hh);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(pNewCacheEntry);
             InternetSetOption(IntPtr.Zero, INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
         }
@@ -189,6 +197,7 @@ namespace Ixtelin.Dropbox
                 }
             }
             while (true);
+            FindCloseUrlCache(hh);
             System.Runtime.InteropServices.Marshal.FreeHGlobal(pNewCacheEntry);
             InternetSetOption(IntPtr.Zero, INTERNET_OPTION_END_BROWSER_SESSION, IntPtr.Zero, 0);
         }
@@ -197,45 +206,28 @@ namespace Ixtelin.Dropbox
 
         private const int INTERNET_OPTION_END_BROWSER_SESSION = 42;
         //声明Url缓存条目结构
-        //结构大小：80个字节
-        [StructLayout(LayoutKind.Explicit, CharSet = CharSet.Ansi, Size = 80)]
+        //结构大小：32位进程80个字节，64位进程104个字节
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Ansi)]
         public struct INTERNET_CACHE_ENTRY_INFOA
         {
-            [FieldOffset(0)]
             public uint dwStructSize;   //The size of the INTERNET_CACHE_ENTRY_INFO structure, in bytes.
-            [FieldOffset(4)]
             public System.IntPtr lpszSourceUrlName; //A pointer to a null-terminated string that contains the name of the cache entry. This character string can be used as a URL for the InternetOpenUrl function.
-            [FieldOffset(8)]
             public System.IntPtr lpszLocalFileName; //A pointer to a null-terminated string that contains the full local path and file name of the cache entry. The full path can be used for file operations.
-            [FieldOffset(12)]
             public uint CacheEntryType;  //A DWORD that conatins the following flags that provide additional information about the entry.
-            [FieldOffset(16)]
             public uint dwUseCount;   //Not implemented. This member is reserved for future use.
-            [FieldOffset(20)]
             public uint dwHitRate;    //Not implemented. This member is reserved for future use.
-            [FieldOffset(24)]
             public uint dwSizeLow;    //The DWORD-type low part of the file size.
-            [FieldOffset(28)]
             public uint dwSizeHigh;   //The DWORD-type high part of the file size.
-            [FieldOffset(32)]
             public System.Runtime.InteropServices.FILETIME LastModifiedTime;   //A FILETIME structure that contains the time of the last modification, in Greenwich mean time (GMT) format. When the file is placed in the cache, this member is set to the value of the Last-Modified header sent from the remote host. If the header is not sent, the time is set to midnight January 1, 1970 (GMT)
-            [FieldOffset(40)]
             public System.Runtime.InteropServices.FILETIME ExpireTime;    //A FILETIME structure that contains the expiration time of the entry, in Greenwich mean time. Pre-fetched URLs will still have a valid expiration date to indicate how long they are valid in the cache. This member can be zero.
-            [FieldOffset(48)]
             public System.Runtime.InteropServices.FILETIME LastAccessTime; //A FILETIME structure that contains the time of the last access, in Greenwich mean time.
-            [FieldOffset(56)]
             public System.Runtime.InteropServices.FILETIME LastSyncTime;   //A FILETIME structure that contains the time of the last synchronization, in Greenwich mean time.在格林威治的时间里最后一次同步。 
-            [FieldOffset(64)]
             public System.IntPtr lpHeaderInfo;    //Not implemented. This member is reserved for future use.
-            [FieldOffset(68)]
             public uint dwHeaderInfoSize; //Not implemented. This member is reserved for future use.
-            [FieldOffset(72)]
             public System.IntPtr lpszFileExtension;   //A pointer to a null-terminated string that contains the file name extension used to retrieve the urlcache entry as a file. To retrieve a urlcach entry as a file, see GetUrlCacheEntryInfoEx.指向终止字符串的指针包含urlcach被检索为文本文件使用的文件名后缀。获取一个 urlcach 条目作为一个删除的文件，请参阅 GetUrlCacheEntryInfoEx
-            [FieldOffset(76)]
             public uint dwReserved;   //Not implemented. This member is reserved for future use.
-            //Indicates how long the cached entry stays in the cache.显示多久缓存在缓存中
-            [FieldOffset(76)]
-            public uint dwExemptDelta;   
+            //Indicates how long the cached entry stays in the cache.显示多久缓存在缓存中 (shares dwReserved's place)
+            public uint dwExemptDelta { get { return dwReserved; } }
         }
 
 

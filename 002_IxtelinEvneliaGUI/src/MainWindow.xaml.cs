@@ -57,6 +57,7 @@ namespace Ixtelin.Evnelia.GUI
 
 		private DispatcherTimer _screenRotationDetectTimer;
 		private BoostRestoreBalloonTipView _boostRestoreBalloonTipView;
+		private EventHandler _closeShareFileTip;
 		private ExitGameDesktopWindow _exitGameDesktopWindow;
 		private VMDialogWindow _exitAppTipDialogWnd;
 		public override void OnApplyTemplate()
@@ -437,13 +438,15 @@ namespace Ixtelin.Evnelia.GUI
 				DispatcherHelper.CheckBeginInvokeOnUI(new Action(() =>
 				{
 					ShareFileBalloonTipView tipView = new ShareFileBalloonTipView() { DataContext = vm };
-					vm.CloseTip += delegate(object s, EventArgs e)
+					vm.CloseTip -= _closeShareFileTip;
+					_closeShareFileTip = delegate(object s, EventArgs e)
 					{
 						DispatcherHelper.CheckBeginInvokeOnUI((Action)(() =>
 						{
 							appNotifyIcon.CloseCustomBalloonTip(tipView);
 						}));
 					};
+					vm.CloseTip += _closeShareFileTip;
 					appNotifyIcon.ShowCustomBalloonTip(tipView, PopupAnimation.Scroll, 5000);
 				}));
 			}));
@@ -475,7 +478,8 @@ namespace Ixtelin.Evnelia.GUI
 			}
 
 			VMMainWindow vm = ViewModelLocator.MainWindowVM;
-			vm.Cleanup();
+			if (!e.Cancel)
+				vm.Cleanup();
 
 			base.OnClosing(e);
 		}

@@ -66,7 +66,11 @@ namespace Ixtelin.Evnelia.MGLInstaller
                     using (FileStream fs = File.OpenWrite(oldDatabasePath))
                         newDb.Save(fs);
                 }
-                catch { }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine(ex.Message);
+                    Environment.ExitCode = 1;
+                }
             }
         }
     }

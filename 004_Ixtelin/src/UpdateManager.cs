@@ -425,7 +425,8 @@ namespace Ixtelin
                             }
                             if (this.adminSubProcess != null)
                             {
-                                this.adminSubProcess.Kill();
+                                if (!this.adminSubProcess.HasExited)
+                                    this.adminSubProcess.Kill();
                                 this.adminSubProcess = (Process)null;
                             }
                             if (!this.restartRequired)
@@ -813,13 +814,15 @@ namespace Ixtelin
                                               (object) MethodBase.GetCurrentMethod().Name,
                                               (object) inPath
                                                 });
-                                                ZipFile zip = ZipFile.Read(inPath);
+                                                using (ZipFile zip = ZipFile.Read(inPath))
+                                                {
                                                 _logger.Debug("{0}: Extracting to [{1}]", new object[2]
                                                 {
                                               (object) MethodBase.GetCurrentMethod().Name,
                                               (object) outPath
                                                 });
                                                 zip.ExtractAll(outPath, ExtractExistingFileAction.OverwriteSilently);
+                                                }
                                                 _logger.Debug("{0}: Extraction completed successfully", new object[1]
                                                 {
                                               (object) MethodBase.GetCurrentMethod().Name

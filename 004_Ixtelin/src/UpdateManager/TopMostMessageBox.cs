@@ -75,9 +75,9 @@ namespace Ixtelin.UpdateManager
             if (result == DialogResult.None)
             {
                 result = MessageBoxForm.ShowDialog(topmostForm);
-                MessageBoxForm.Dispose();
-                topmostForm.Dispose();
             }
+            MessageBoxForm.Dispose();
+            topmostForm.Dispose();
             return result;
         }
 

@@ -183,7 +183,7 @@ namespace Ixtelin.UpdateManager
                             foreach (var fullChildPathname in childfiles)
                             {
                                 _logger.Debug("{0}: Checking \"launchability\" of [{1}]", MethodBase.GetCurrentMethod().Name, Path.GetFileName(fullChildPathname));
-                                if (Path.GetExtension(fullChildPathname) == ".exe")
+                                if (string.Equals(Path.GetExtension(fullChildPathname), ".exe", StringComparison.OrdinalIgnoreCase))
                                 {
                                     _logger.Debug("{0}: [{1}] is launchable; double-check that it exists", MethodBase.GetCurrentMethod().Name, Path.GetFileName(fullChildPathname));
                                     if (File.Exists(fullChildPathname))

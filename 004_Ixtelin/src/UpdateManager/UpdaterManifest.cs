@@ -338,7 +338,7 @@ namespace Ixtelin.UpdateManager
                 p =>
                 {
 
-                    task_LaunchUpdater(p.Result);
+                    task_LaunchUpdater(p.IsFaulted ? null : p.Result);
 
                 }, scheduler);
         }
@@ -352,8 +352,8 @@ namespace Ixtelin.UpdateManager
         {
             if (!string.IsNullOrEmpty(Filename_EULA) && System.IO.File.Exists(Filename_EULA))
             {
-                var eula = new WndoEULA(Filename_EULA);
-                eula.ShowDialog();
+                using (var eula = new WndoEULA(Filename_EULA))
+                    eula.ShowDialog();
             }
         }
 
@@ -377,13 +377,14 @@ namespace Ixtelin.UpdateManager
 
         private bool networkIsUp()
         {
-            bool networkUp = Singleton<MainStorage>.Instance.NetworkIsUp;
+            // A failed update check (no list) is shown as the server not being reached.
+            bool networkUp = UpdateList != null && Singleton<MainStorage>.Instance.NetworkIsUp;
             if (networkUp == false)
             {
                 string s;
                 s = GetText("lblNetworkDown");
 
-                dialog.Cursor = Cursors.WaitCursor;
+                dialog.Cursor = Cursors.Default;
                 UpdaterArguments.Clear();
                 dialog.PromptWithNoButton(s, GetText("btnQUIT"));
             }
@@ -394,8 +395,8 @@ namespace Ixtelin.UpdateManager
             dialog.Cursor = Cursors.Default;
             UpdateList = updateList; // save this
 
-            // When the network is down, the arguments are cleared and the dialog stays open on a
-            // quit prompt.
+            // When the network is down or the check failed, the arguments are cleared and the dialog
+            // stays open on a quit prompt.
             if (networkIsUp())
             {
 
@@ -502,7 +503,7 @@ namespace Ixtelin.UpdateManager
                 {
                     _logger.Error(ex, "{0}::Failed", MethodBase.GetCurrentMethod().Name);
                 }
-                UpdaterArguments.Clear();
+                UpdaterArguments = new List<string>();
             }
 
             return UpdaterArguments.Count >= 3 ? true : false;
