@@ -201,7 +201,7 @@ namespace Ixtelin.Dropbox
             {
                 return new HttpSendResult<AccountInfo>(GetUnauthorizedResult());
             }
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return new HttpSendResult<AccountInfo>(GetTokenUnInitialiseResult(), AccountInfo.Empty);
             }
@@ -219,9 +219,9 @@ namespace Ixtelin.Dropbox
             {
                 return new HttpSendResult<IEnumerable<MetaDataInfo>>(GetUnauthorizedResult());
             }
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
-                return new HttpSendResult<IEnumerable<MetaDataInfo>>(GetTokenUnInitialiseResult(), (IEnumerable<MetaDataInfo>)null);
+                return new HttpSendResult<IEnumerable<MetaDataInfo>>(GetTokenUnInitialiseResult(), null);
             }
 
             return this.DBGetMetaData(root, path);
@@ -240,7 +240,7 @@ namespace Ixtelin.Dropbox
                 return GetUnauthorizedResult();
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return GetTokenUnInitialiseResult();
             }
@@ -263,7 +263,7 @@ namespace Ixtelin.Dropbox
                 return GetUnauthorizedResult();
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return GetTokenUnInitialiseResult();
             }
@@ -284,7 +284,7 @@ namespace Ixtelin.Dropbox
                 return GetUnauthorizedResult();
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return GetTokenUnInitialiseResult();
             }
@@ -337,7 +337,7 @@ namespace Ixtelin.Dropbox
                 return GetUnauthorizedResult();
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return GetFailedResult(HttpSendErrorCode.UnInitialiseAccessToken, null, "access token is null");
             }
@@ -368,7 +368,7 @@ namespace Ixtelin.Dropbox
                 return GetUnauthorizedResult();
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return GetFailedResult(HttpSendErrorCode.UnInitialiseAccessToken, null, "access token is null");
             }
@@ -403,7 +403,7 @@ namespace Ixtelin.Dropbox
                 return GetUnauthorizedResult();
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 return GetFailedResult(HttpSendErrorCode.UnInitialiseAccessToken, null, "access token is null");
             }
@@ -435,7 +435,7 @@ namespace Ixtelin.Dropbox
                 return;
             }
 
-            if (IsTokenAvalid())
+            if (IsTokenInvalid())
             {
                 OnHttpSendComplete(GetTokenUnInitialiseResult());
                 return;
@@ -454,7 +454,7 @@ namespace Ixtelin.Dropbox
                 return;
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 this.OnHttpSendComplete(GetTokenUnInitialiseResult());
                 return;
@@ -472,7 +472,7 @@ namespace Ixtelin.Dropbox
                 return;
             }
 
-            if (this.IsTokenAvalid())
+            if (this.IsTokenInvalid())
             {
                 this.OnHttpSendComplete(GetTokenUnInitialiseResult());
                 return;
@@ -645,7 +645,7 @@ namespace Ixtelin.Dropbox
         /// 判断是否token失效
         /// </summary>
         /// <returns></returns>
-        private bool IsTokenAvalid()
+        private bool IsTokenInvalid()
         {
             try
             {
@@ -1228,7 +1228,7 @@ namespace Ixtelin.Dropbox
                                 return GetCanceledResult();
                             }
 
-                            nLen = fileStream.Read(bytearr, 0, 1024 * 30);
+                            nLen = fileStream.Read(bytearr, 0, bytearr.Length);
                             streamRequest.Write(bytearr, 0, nLen);
 
                             nAllUpload += nLen;

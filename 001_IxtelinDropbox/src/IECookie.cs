@@ -110,7 +110,7 @@ namespace Ixtelin.Dropbox
             //找第一个URL缓冲条目
             hh = FindFirstUrlCacheEntry(null, IntPtr.Zero, ref nEntrySize);
             if ((hh == IntPtr.Zero) &&
-                ((int)System.Runtime.InteropServices.Marshal.GetLastWin32Error() == ((int)259)))
+                (System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 259))
             {
                 return;
             }
@@ -168,7 +168,7 @@ namespace Ixtelin.Dropbox
             //找第一个URL缓冲条目
             hh = FindFirstUrlCacheEntry(null, IntPtr.Zero, ref nEntrySize);
             if ((hh == IntPtr.Zero) &&
-                ((int)System.Runtime.InteropServices.Marshal.GetLastWin32Error() == ((int)259)))
+                (System.Runtime.InteropServices.Marshal.GetLastWin32Error() == 259))
             { return; }
             //检测返回的bufferSize大小是否够
             ExpectdBufferSize = nEntrySize;
