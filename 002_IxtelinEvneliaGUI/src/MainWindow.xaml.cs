@@ -23,14 +23,13 @@ using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
+using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Effects;
 using System.Windows.Media.Imaging;
 using System.Windows.Threading;
-
-using D=System.Windows;
 
 namespace Ixtelin.Evnelia.GUI
 {
@@ -205,7 +204,7 @@ namespace Ixtelin.Evnelia.GUI
 				AddFocusedEffect();
 				e.Handled = true;
 			};
-			AddHandler(Keyboard.GotKeyboardFocusEvent, new RoutedEventHandler(handleGotFocus), true);
+			AddHandler(Keyboard.GotKeyboardFocusEvent, handleGotFocus, true);
 
 			RoutedEventHandler handleLostFocus = (s, e) =>
 			{
@@ -216,7 +215,7 @@ namespace Ixtelin.Evnelia.GUI
 				RemoveFocusedEffect(e.OriginalSource);
 				e.Handled = true;
 			};
-			AddHandler(Keyboard.LostKeyboardFocusEvent, new RoutedEventHandler(handleLostFocus), true);
+			AddHandler(Keyboard.LostKeyboardFocusEvent, handleLostFocus, true);
 		}
 		private static List<object> _focusedElements = new List<object>();
 		private static void AddFocusedEffect()
@@ -225,12 +224,11 @@ namespace Ixtelin.Evnelia.GUI
 
 			if (focusedElement is UIElement)
 			{
-				Style style = Application.Current.Resources["Ixtelin.FocusVisualStyle"] as Style;
 				(focusedElement as UIElement).Effect = new DropShadowEffect() { Color = Colors.Yellow };
 			}
 			else
 			{
-				(focusedElement as D.Documents.TextElement).Background = new SolidColorBrush(Colors.White);
+				(focusedElement as TextElement).Background = new SolidColorBrush(Colors.White);
 			}
 		}
 		private static void RemoveFocusedEffect(object obj)
@@ -241,7 +239,7 @@ namespace Ixtelin.Evnelia.GUI
 			}
 			else
 			{
-				(obj as D.Documents.TextElement).Background = null;
+				(obj as TextElement).Background = null;
 			}
 		}
 		public MainWindow()
@@ -292,7 +290,7 @@ namespace Ixtelin.Evnelia.GUI
 		{
 			Action setGlowThickness = new Action(() =>
 			{
-				D.Application.Current.Resources["Window.Glow.Thickness"] = this.WindowState == D.WindowState.Maximized ? new Thickness(0) : new Thickness(0);
+				Application.Current.Resources["Window.Glow.Thickness"] = this.WindowState == WindowState.Maximized ? new Thickness(0) : new Thickness(0);
 				WindowMinSizeConverter converter = new WindowMinSizeConverter();
 				MinWidth = (double)converter.Convert(SystemParameters.PrimaryScreenWidth, null, "width", null);
 				MinHeight = (double)converter.Convert(SystemParameters.PrimaryScreenHeight, null, "height", null);
@@ -300,8 +298,8 @@ namespace Ixtelin.Evnelia.GUI
 
 			setGlowThickness();
 
-			var chrome = DependencyPropertyDescriptor.FromProperty(WindowStateProperty, typeof(Window));
-			chrome.AddValueChanged(this, (cs, ce) =>
+			var windowStateDescriptor = DependencyPropertyDescriptor.FromProperty(WindowStateProperty, typeof(Window));
+			windowStateDescriptor.AddValueChanged(this, (cs, ce) =>
 			{
 				setGlowThickness();
 			});
@@ -412,8 +410,8 @@ namespace Ixtelin.Evnelia.GUI
 		}
 		private void ReceivedGameSaveSyncStateChangedNotificationMessage(NotificationMessage<GameSaveSyncState> msg)
 		{
-			BitmapImage image1 = Application.Current.Resources["boosted_tray_icon"] as BitmapImage;
-			if (image1 == ViewModelLocator.MainWindowVM.NotifyIconImageSource)
+			BitmapImage boostedIcon = Application.Current.Resources["boosted_tray_icon"] as BitmapImage;
+			if (boostedIcon == ViewModelLocator.MainWindowVM.NotifyIconImageSource)
 			{
 				return;
 			}
@@ -431,7 +429,7 @@ namespace Ixtelin.Evnelia.GUI
 		}
 		private void RegisterShareFileTipNotificationMessage()
 		{
-			Messenger.Default.Register<ShareFileTipNotificationMessage>(this, new Action<ShareFileTipNotificationMessage>((ShareFileTipNotificationMessage msg) =>
+			Messenger.Default.Register<ShareFileTipNotificationMessage>(this, msg =>
 			{
 				VMShareFileBalloonTip vm = ViewModelLocator.ShareFileBalloonTipVM;
 				vm.ShareFileTip = msg.ShareFileTip;
@@ -441,15 +439,15 @@ namespace Ixtelin.Evnelia.GUI
 					vm.CloseTip -= _closeShareFileTip;
 					_closeShareFileTip = delegate(object s, EventArgs e)
 					{
-						DispatcherHelper.CheckBeginInvokeOnUI((Action)(() =>
+						DispatcherHelper.CheckBeginInvokeOnUI(() =>
 						{
 							appNotifyIcon.CloseCustomBalloonTip(tipView);
-						}));
+						});
 					};
 					vm.CloseTip += _closeShareFileTip;
 					appNotifyIcon.ShowCustomBalloonTip(tipView, PopupAnimation.Scroll, 5000);
 				}));
-			}));
+			});
 		}
 		protected override void OnClosed(EventArgs e)
 		{
@@ -625,13 +623,13 @@ namespace Ixtelin.Evnelia.GUI
 		}
 		public void RegisterLanguageChangedMessage()
 		{
-			Messenger.Default.Register<NotificationMessage<LanguageType>>(this, new Action<NotificationMessage<LanguageType>>((NotificationMessage<LanguageType> msg) =>
+			Messenger.Default.Register<NotificationMessage<LanguageType>>(this, msg =>
 			{
 				this.miSystrayShowWindow.Header = UtilityHelper.GetStringResources("Systray_ShowWindowTitle");
 				this.miSystrayBoost.Header = UtilityHelper.GetStringResources("Systray_BoostTitle");
 				this.miSystrayRestore.Header = UtilityHelper.GetStringResources("Systray_RestoreTitle");
 				this.miSystrayExit.Header = UtilityHelper.GetStringResources("Systray_ExitTitle");
-			}));
+			});
 		}
 		private void MainWindow_PreviewKeyDown(object sender, KeyEventArgs e)
 		{
