@@ -27,7 +27,7 @@ namespace Ixtelin.Evnelia.MGLInstaller
 
         }
 
-        private static void UpdateGameDatabase(string oldDatabasePath, string newDatebase)
+        private static void UpdateGameDatabase(string oldDatabasePath, string newDatabase)
         {
             try
             {
@@ -37,7 +37,7 @@ namespace Ixtelin.Evnelia.MGLInstaller
                     XElement oldVersionElement = oldDatabase.Element("GameSignatureList").Element("GameListInfo").Element("Version");
                     Version oldVersion = Version.Parse(oldVersionElement.Value);
 
-                    XDocument newDb = XDocument.Parse(newDatebase);
+                    XDocument newDb = XDocument.Parse(newDatabase);
                     XElement newVersionElement = newDb.Element("GameSignatureList").Element("GameListInfo").Element("Version");
                     Version newVersion = Version.Parse(newVersionElement.Value);
 
@@ -50,7 +50,7 @@ namespace Ixtelin.Evnelia.MGLInstaller
                 }
                 else
                 {
-                    XDocument newDb = XDocument.Parse(newDatebase);
+                    XDocument newDb = XDocument.Parse(newDatabase);
                     using (FileStream fs = File.OpenWrite(oldDatabasePath))
                         newDb.Save(fs);
                 }
@@ -62,7 +62,7 @@ namespace Ixtelin.Evnelia.MGLInstaller
                     if (File.Exists(oldDatabasePath))
                         File.Delete(oldDatabasePath);
 
-                    XDocument newDb = XDocument.Parse(newDatebase);
+                    XDocument newDb = XDocument.Parse(newDatabase);
                     using (FileStream fs = File.OpenWrite(oldDatabasePath))
                         newDb.Save(fs);
                 }
