@@ -88,13 +88,13 @@ namespace Ixtelin
                     try
                     {
                         string caption = Cultures.Resources.IxtelinUpdateManager;
-                        _logger.Debug("{0}: Default caption is: [{1}]", (object)MethodBase.GetCurrentMethod().Name, (object)caption);
+                        _logger.Debug("{0}: Default caption is: [{1}]", MethodBase.GetCurrentMethod().Name, caption);
                         if (!string.IsNullOrEmpty(windowCaption))
                         {
                             caption = windowCaption;
-                            _logger.Debug("{0}: Caption changed to: [{1}]", (object)MethodBase.GetCurrentMethod().Name, (object)caption);
+                            _logger.Debug("{0}: Caption changed to: [{1}]", MethodBase.GetCurrentMethod().Name, caption);
                         }
-                        System.Drawing.Icon icon = (System.Drawing.Icon)null;
+                        System.Drawing.Icon icon = null;
                         if (string.IsNullOrEmpty(iconFile))
                             iconFile = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "Ixtelin_Application.ico");
                         if (File.Exists(iconFile))
@@ -102,11 +102,11 @@ namespace Ixtelin
 
                         if (this.runMode == UpdateManager_Mode.Updater)
                         {
-                            this.ui = UpdateWindow.GetUpdaterWindow((IUpdateManagerUI)this, caption, icon);
+                            this.ui = UpdateWindow.GetUpdaterWindow(this, caption, icon);
                         }
                         else if (this.runMode == UpdateManager_Mode.Installer)
                         {
-                            this.ui = UpdateWindow.GetInstallerWindow((IUpdateManagerUI)this, caption, icon, Properties.Resources.updatemgr_restart_bgd);
+                            this.ui = UpdateWindow.GetInstallerWindow(this, caption, icon, Properties.Resources.updatemgr_restart_bgd);
                         }
 
 
@@ -117,7 +117,7 @@ namespace Ixtelin
                     }
                     catch (Exception ex)
                     {
-                        _logger.Debug("{0}: Could not instantiate an Updater window: {1}", (object)MethodBase.GetCurrentMethod().Name, (object)ex.ToString());
+                        _logger.Debug("{0}: Could not instantiate an Updater window: {1}", MethodBase.GetCurrentMethod().Name, ex.ToString());
                     }
                 }
             }
@@ -193,28 +193,28 @@ namespace Ixtelin
                         }
                     }
                 }
-                string str = "" != anItem.UpdateItem.DisplayName ? anItem.UpdateItem.DisplayName : anItem.UpdateItem.Name;
-                return string.Format("{0} of {1} : {2} [{3}]", (object)(aList.UpdatesCompleted + 1), (object)aList.UpdatesRequired, (object)aState, (object)str);
+                string itemName = "" != anItem.UpdateItem.DisplayName ? anItem.UpdateItem.DisplayName : anItem.UpdateItem.Name;
+                return string.Format("{0} of {1} : {2} [{3}]", aList.UpdatesCompleted + 1, aList.UpdatesRequired, aState, itemName);
             }
 
             private string ExpandPath(string inPath)
             {
-                string str = inPath;
+                string expandedPath = inPath;
                 try
                 {
-                    str = SpecialFolder.ExpandVariables(inPath);
+                    expandedPath = SpecialFolder.ExpandVariables(inPath);
                     _logger.Debug("{0}: {1} expanded to {2}", new object[3]
                     {
                  MethodBase.GetCurrentMethod().Name,
                  inPath,
-                 str
+                 expandedPath
                     });
                 }
                 catch (Exception ex)
                 {
-                    _logger.Debug("{0}: {1}", (object)MethodBase.GetCurrentMethod().Name, (object)ex.ToString());
+                    _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, ex.ToString());
                 }
-                return str;
+                return expandedPath;
             }
             //
             // Summary:
@@ -248,7 +248,7 @@ namespace Ixtelin
                   args,
                   current.CallerToReloadArguments
                     });
-                    args = args + " " + string.Join(" ", (IEnumerable<string>)current.CallerToReloadArguments);
+                    args = args + " " + string.Join(" ", current.CallerToReloadArguments);
                     _logger.Debug("{0}: CallerToReloadArguments: [{1}]", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
@@ -258,7 +258,7 @@ namespace Ixtelin
                 }
                 catch (Exception ex)
                 {
-                    _logger.Debug("{0}: {1}", (object)MethodBase.GetCurrentMethod().Name, (object)ex);
+                    _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, ex);
                 }
             }
 
@@ -266,14 +266,14 @@ namespace Ixtelin
             {
                 if (code.ToLower().StartsWith("0x"))
                 {
-                    return int.TryParse(code.Substring(2), NumberStyles.HexNumber, (IFormatProvider)null, out rebootExitCode);
+                    return int.TryParse(code.Substring(2), NumberStyles.HexNumber, null, out rebootExitCode);
                 }
-                return int.TryParse(code, NumberStyles.Number, (IFormatProvider)null, out rebootExitCode);
+                return int.TryParse(code, NumberStyles.Number, null, out rebootExitCode);
             }
 
             private bool LaunchApp(IxtelinUpdate itemUpdate)
             {
-                bool flag = false;
+                bool success = false;
                 try
                 {
                     int rebootExitCode = 45063;
@@ -284,21 +284,21 @@ namespace Ixtelin
                     _logger.Debug("{0}: Install app: {1}", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) fileName
+                  fileName
                     });
                     _logger.Debug("{0}: Install args: {1}", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) itemUpdate.InstallerArguments
+                  itemUpdate.InstallerArguments
                     });
                     //Hide Update Manager before the Installer Start
                     _logger.Debug("{0}: HideUpdateManager: {1}; ", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object)itemUpdate.HideUpdateManager
+                  itemUpdate.HideUpdateManager
                     });
                     if (itemUpdate.HideUpdateManager)
-                        this.HideWindow((object)this, new EventArgs());
+                        this.HideWindow(this, new EventArgs());
 
                     FileInfo fileInfo = new FileInfo(fileName);
                     string folderName = fileInfo.Directory.FullName;
@@ -307,11 +307,11 @@ namespace Ixtelin
                     _logger.Debug("{0}: Returned from [{1}] with exit code: {2}; ", new object[3]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) fileName,
-                  (object) rzProcess.ExitCode
+                  fileName,
+                  rzProcess.ExitCode
                     });
-                    flag = rzProcess.ExitCode == 0 || rzProcess.ExitCode == rebootExitCode;
-                    if (flag)
+                    success = rzProcess.ExitCode == 0 || rzProcess.ExitCode == rebootExitCode;
+                    if (success)
                     {
                         if (rzProcess.ExitCode == rebootExitCode)
                         {
@@ -327,7 +327,7 @@ namespace Ixtelin
                             _logger.Debug("{0}: Reboot flag read from file: ({1}).", new object[2]
                             {
                           MethodBase.GetCurrentMethod().Name,
-                          (object) itemUpdate.RebootRequired
+                          itemUpdate.RebootRequired
                             });
                         }
                         else
@@ -335,7 +335,7 @@ namespace Ixtelin
                             _logger.Debug("{0}: Reboot required: {1}", new object[2]
                             {
                           MethodBase.GetCurrentMethod().Name,
-                          (object) itemUpdate.RebootRequired
+                          itemUpdate.RebootRequired
                             });
                         }
                     }
@@ -345,10 +345,10 @@ namespace Ixtelin
                     _logger.Debug("{0}: Failed. {1}", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) ex
+                  ex
                     });
                 }
-                return flag;
+                return success;
             }
             #endregion
 
@@ -365,25 +365,24 @@ namespace Ixtelin
                 {
                     {
                         // Run the update thread in the culture of the main client
-                        System.Globalization.CultureInfo culture = null;
-                        culture = Ixtelin.Emily.Common.CLocalization.getInstance().getCulture();
+                        System.Globalization.CultureInfo culture = Ixtelin.Emily.Common.CLocalization.getInstance().getCulture();
                         System.Threading.Thread.CurrentThread.CurrentUICulture = culture;
 
                         this.restartRequired = false;
                         try
                         {
-                            _logger.Debug("{0}: {1}", (object)MethodBase.GetCurrentMethod().Name, (object)"Starting");
-                            this.ShowWindow((object)this, new EventArgs());
-                            this.SetProgressWaiting((object)this, new ProgressWaitingEventArgs(true));
-                            this.SetStatus((object)this, new StatusEventArgs(Cultures.Resources.Preparing));
-                            this.SetProgressInfo((object)this, new ProgressInfoEventArgs(Cultures.Resources.LABEL_PROGRESS_INFO));
+                            _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, "Starting");
+                            this.ShowWindow(this, new EventArgs());
+                            this.SetProgressWaiting(this, new ProgressWaitingEventArgs(true));
+                            this.SetStatus(this, new StatusEventArgs(Cultures.Resources.Preparing));
+                            this.SetProgressInfo(this, new ProgressInfoEventArgs(Cultures.Resources.LABEL_PROGRESS_INFO));
                             UpdaterWorkList current = UpdaterWorkList.Current;
                             current.UpdateResult = UpdaterOverallResult.kNone;
                             if (current.UpdatesRequired > 0)
                             {
-                                _logger.Debug("{0}: Got work list with {1} required updates", (object)MethodBase.GetCurrentMethod().Name, (object)current.UpdatesRequired);
-                                this.SetProgressWaiting((object)this, new ProgressWaitingEventArgs(false));
-                                this.SetProgress((object)this, new ProgressEventArgs(0));
+                                _logger.Debug("{0}: Got work list with {1} required updates", MethodBase.GetCurrentMethod().Name, current.UpdatesRequired);
+                                this.SetProgressWaiting(this, new ProgressWaitingEventArgs(false));
+                                this.SetProgress(this, new ProgressEventArgs(0));
                                 this.PrepareDownloadFolder();
                                 this.CheckForInstallersRequiringAdminPrivileges(current);
                                 if (!this.userDeclinedUAC)
@@ -391,27 +390,27 @@ namespace Ixtelin
                                     this.DownloadAndInstallEachItem(current);
                                     current.InstallationCompleted();
                                 }
-                                this.SetProgress((object)this, new ProgressEventArgs(100));
-                                this.SetStatus((object)this, new StatusEventArgs(Cultures.Resources.AllUpdatesCompleted));
+                                this.SetProgress(this, new ProgressEventArgs(100));
+                                this.SetStatus(this, new StatusEventArgs(Cultures.Resources.AllUpdatesCompleted));
                                 this.mre.WaitOne(1000);
                             }
                             else
                             {
-                                _logger.Debug("{0}: Got work list with {1} required updates", (object)MethodBase.GetCurrentMethod().Name, (object)current.UpdatesRequired);
-                                this.SetProgressWaiting((object)this, new ProgressWaitingEventArgs(false));
-                                this.SetProgress((object)this, new ProgressEventArgs(100));
-                                this.SetStatus((object)this, new StatusEventArgs(Cultures.Resources.NothingToDo));
+                                _logger.Debug("{0}: Got work list with {1} required updates", MethodBase.GetCurrentMethod().Name, current.UpdatesRequired);
+                                this.SetProgressWaiting(this, new ProgressWaitingEventArgs(false));
+                                this.SetProgress(this, new ProgressEventArgs(100));
+                                this.SetStatus(this, new StatusEventArgs(Cultures.Resources.NothingToDo));
                                 this.mre.WaitOne(1000);
                                 current.InstallationCompleted();
                             }
                         }
                         catch (Exception ex)
                         {
-                            _logger.Debug("{0}: {1}", (object)MethodBase.GetCurrentMethod().Name, (object)ex);
+                            _logger.Debug("{0}: {1}", MethodBase.GetCurrentMethod().Name, ex);
                         }
                         finally
                         {
-                            this.HideWindow((object)this, new EventArgs());
+                            this.HideWindow(this, new EventArgs());
                             if (restartRequired)
                             {
                                 try
@@ -420,18 +419,18 @@ namespace Ixtelin
                                 }
                                 catch (Exception ex)
                                 {
-                                    _logger.Debug("{0}: Reboot failed [{1}]", (object)MethodBase.GetCurrentMethod().Name, (object)ex.ToString());
+                                    _logger.Debug("{0}: Reboot failed [{1}]", MethodBase.GetCurrentMethod().Name, ex.ToString());
                                 }
                             }
                             if (this.adminSubProcess != null)
                             {
                                 if (!this.adminSubProcess.HasExited)
                                     this.adminSubProcess.Kill();
-                                this.adminSubProcess = (Process)null;
+                                this.adminSubProcess = null;
                             }
                             if (!this.restartRequired)
                                 this.LaunchCallerToReload();
-                            this.CloseWindow((object)this, new EventArgs());
+                            this.CloseWindow(this, new EventArgs());
                             Application.Exit();
                             Environment.Exit(0);
                         }
@@ -458,14 +457,14 @@ namespace Ixtelin
                             Directory.CreateDirectory(path);
                         if (Directory.Exists(path))
                             return;
-                        _logger.Debug("{0}: Could not find/create download path: [{1}]", (object)MethodBase.GetCurrentMethod().Name, (object)path);
+                        _logger.Debug("{0}: Could not find/create download path: [{1}]", MethodBase.GetCurrentMethod().Name, path);
                         throw new DirectoryNotFoundException("Could not create: " + path);
                     }
                     
                 }
                 catch (Exception ex)
                 {
-                    _logger.Debug("{0}: Failed to cleanup download folder. [{1}]", (object)MethodBase.GetCurrentMethod().Name, (object)ex.ToString());
+                    _logger.Debug("{0}: Failed to cleanup download folder. [{1}]", MethodBase.GetCurrentMethod().Name, ex.ToString());
                 }
             }
 
@@ -482,31 +481,31 @@ namespace Ixtelin
                 this.userDeclinedUAC = false;
                 if (Utilities.IsAnAdministrator())
                     return;
-                bool flag = false;
+                bool adminRequired = false;
                 foreach (UpdaterWorkItem work in wl.WorkList)
                 {
                     if (work.UpdateAction != UpdaterWorkAction.kNone && work.UpdateAction != UpdaterWorkAction.kSkip)
                     {
                         _logger.Debug("{0}: Checking {1} for admin privileges required: {2}", new object[3]
                         {
-                      (object) MethodBase.GetCurrentMethod().Name,
-                      (object) work.UpdateItem.Name,
-                      (object) work.UpdateItem.AdminPrivilegeRequired
+                      MethodBase.GetCurrentMethod().Name,
+                      work.UpdateItem.Name,
+                      work.UpdateItem.AdminPrivilegeRequired
                         });
                         if (work.UpdateItem.AdminPrivilegeRequired)
                         {
-                            flag = true;
+                            adminRequired = true;
                             break;
                         }
                     }
                 }
-                if (!flag)
+                if (!adminRequired)
                     return;
                 try
                 {
                     string args = "-admin " + Utilities.RUMNamedPipeName;
-                    string str = args + " -project " + Singleton<MainStorage>.Instance.Project.ToString();
-                    ProcessStartInfo processStartInfo = Utilities.MakeProcessStartInfo(Util.GetProcessExeName(), str, "", true);
+                    string adminArgs = args + " -project " + Singleton<MainStorage>.Instance.Project.ToString();
+                    ProcessStartInfo processStartInfo = Utilities.MakeProcessStartInfo(Util.GetProcessExeName(), adminArgs, "", true);
                     this.adminSubProcess = Utilities.AdminHelper = Process.Start(processStartInfo);
                     if (this.adminSubProcess != null && !this.adminSubProcess.HasExited)
                         return;
@@ -521,7 +520,7 @@ namespace Ixtelin
                     _logger.Debug("{0}: Failed to launch elevated Update Manager process; cancel all updates [{1}]", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) ex.Message
+                  ex.Message
                     });
                     this.userDeclinedUAC = true;
                 }
@@ -530,7 +529,7 @@ namespace Ixtelin
                     _logger.Debug("{0}: Failed to launch elevated Update Manager process; cancel all updates [{1}]", new object[2]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) ex.ToString()
+                  ex.ToString()
                     });
                     this.userDeclinedUAC = true;
                 }
@@ -547,37 +546,37 @@ namespace Ixtelin
             //     method needs a work list.
             private void DownloadAndInstallEachItem(UpdaterWorkList wl)
             {
-                IOrderedEnumerable<UpdaterWorkItem> enumerable = Enumerable.OrderBy<UpdaterWorkItem, ulong>((IEnumerable<UpdaterWorkItem>)wl.WorkList, (w) => w.UpdateItem.InstallationPriority);
-                bool flag1 = false;
-                bool flag2 = false;
-                foreach (UpdaterWorkItem item in enumerable)
+                IOrderedEnumerable<UpdaterWorkItem> sortedItems = wl.WorkList.OrderBy(w => w.UpdateItem.InstallationPriority);
+                bool downloaded = false;
+                bool installed = false;
+                foreach (UpdaterWorkItem item in sortedItems)
                 {
                     _logger.Debug("{0}: Working on -- Name: {1}; Action: {2}; Priority: {3}", new object[4]
                     {
                   MethodBase.GetCurrentMethod().Name,
-                  (object) item.UpdateItem.Name,
-                  (object) item.UpdateAction,
-                  (object) item.UpdateItem.InstallationPriority
+                  item.UpdateItem.Name,
+                  item.UpdateAction,
+                  item.UpdateItem.InstallationPriority
                     });
-                    if (item.UpdateAction.Equals((object)UpdaterWorkAction.kInstall) || item.UpdateAction.Equals((object)UpdaterWorkAction.kUpdate))
+                    if (item.UpdateAction == UpdaterWorkAction.kInstall || item.UpdateAction == UpdaterWorkAction.kUpdate)
                     {
-                        this.SetStatus((object)this, new StatusEventArgs(this.MakeStatusString(Cultures.Resources.Downloading, wl, item)));
+                        this.SetStatus(this, new StatusEventArgs(this.MakeStatusString(Cultures.Resources.Downloading, wl, item)));
                         _logger.Debug("{0}: Downloading {1}", new object[2]
                         {
-                      (object) MethodBase.GetCurrentMethod().Name,
-                      (object) item.UpdateItem.Name
+                      MethodBase.GetCurrentMethod().Name,
+                      item.UpdateItem.Name
                         });
-                        flag1 = this.DownloadUpdate(item.UpdateItem);
-                        if (flag1)
+                        downloaded = this.DownloadUpdate(item.UpdateItem);
+                        if (downloaded)
                         {
-                            this.SetStatus((object)this, new StatusEventArgs(this.MakeStatusString(Cultures.Resources.Installing, wl, item)));
+                            this.SetStatus(this, new StatusEventArgs(this.MakeStatusString(Cultures.Resources.Installing, wl, item)));
                             _logger.Debug("{0}: Installing {1}", new object[2]
                             {
-                          (object) MethodBase.GetCurrentMethod().Name,
-                          (object) item.UpdateItem.Name
+                          MethodBase.GetCurrentMethod().Name,
+                          item.UpdateItem.Name
                             });
-                            flag2 = this.InstallUpdate(item.UpdateItem);
-                            if (flag2)
+                            installed = this.InstallUpdate(item.UpdateItem);
+                            if (installed)
                             {
                                 item.UpdateResult = UpdaterWorkResult.kCompleted;
                                 if (item.UpdateItem.RebootRequired)
@@ -587,8 +586,8 @@ namespace Ixtelin
                             {
                                 _logger.Debug("{0}: {1}", new object[2]
                                 {
-                              (object) MethodBase.GetCurrentMethod().Name,
-                              (object) "Installation failed"
+                              MethodBase.GetCurrentMethod().Name,
+                              "Installation failed"
                                 });
                                 item.UpdateResult = UpdaterWorkResult.kInstallFailed;
                             }
@@ -597,21 +596,21 @@ namespace Ixtelin
                         {
                             _logger.Debug("{0}: {1}", new object[2]
                             {
-                          (object) MethodBase.GetCurrentMethod().Name,
-                          (object) "Download failed"
+                          MethodBase.GetCurrentMethod().Name,
+                          "Download failed"
                             });
                             item.UpdateResult = UpdaterWorkResult.kDownloadFailed;
                         }
-                        this.SetStatus((object)this, new StatusEventArgs(this.MakeStatusString((string)null, wl, item)));
+                        this.SetStatus(this, new StatusEventArgs(this.MakeStatusString(null, wl, item)));
                         _logger.Debug("{0}: Result of {1} was {2}", new object[3]
                         {
-                      (object) MethodBase.GetCurrentMethod().Name,
-                      (object) item.UpdateItem.Name,
-                      (object) item.UpdateResult
+                      MethodBase.GetCurrentMethod().Name,
+                      item.UpdateItem.Name,
+                      item.UpdateResult
                         });
-                        if (item.UpdateAction.Equals((object)UpdaterWorkAction.kInstall) || item.UpdateAction.Equals((object)UpdaterWorkAction.kUpdate))
+                        if (item.UpdateAction == UpdaterWorkAction.kInstall || item.UpdateAction == UpdaterWorkAction.kUpdate)
                         {
-                            if (!flag1 || !flag2)
+                            if (!downloaded || !installed)
                                 break;
                         }
                         wl.ItemCompleted(item);
@@ -620,8 +619,8 @@ namespace Ixtelin
                     {
                         _logger.Debug("{0}: Skipping {1}", new object[2]
                         {
-                      (object) MethodBase.GetCurrentMethod().Name,
-                      (object) item.UpdateItem.Name
+                      MethodBase.GetCurrentMethod().Name,
+                      item.UpdateItem.Name
                         });
                         item.UpdateAction = UpdaterWorkAction.kSkip;
                         item.UpdateResult = UpdaterWorkResult.kSkipped;
@@ -635,7 +634,7 @@ namespace Ixtelin
             {
                 get
                 {
-                    return Path.Combine(Ixtelin.UpdateManager.UpdateManager.updaterSpec.FolderName, "Downloads");
+                    return Path.Combine(updaterSpec.FolderName, "Downloads");
                 }
             }
             //
@@ -653,12 +652,12 @@ namespace Ixtelin
                 IxtelinDownloadDetails userState = (IxtelinDownloadDetails)args.UserState;
                 _logger.Debug("{0}: Downloaded {1} of {2} bytes. {3} %", new object[4]
                 {
-              (object) MethodBase.GetCurrentMethod().Name,
-              (object) args.BytesReceived,
-              (object) args.TotalBytesToReceive,
-              (object) args.ProgressPercentage
+              MethodBase.GetCurrentMethod().Name,
+              args.BytesReceived,
+              args.TotalBytesToReceive,
+              args.ProgressPercentage
                 });
-                this.SetDownloadProgress((object)this, new ProgressEventArgs(args.ProgressPercentage));
+                this.SetDownloadProgress(this, new ProgressEventArgs(args.ProgressPercentage));
             }
             //
             // Summary:
@@ -679,19 +678,19 @@ namespace Ixtelin
                     string localPath = this.DownloadFolder;
                     _logger.Debug("{0}: Begin -- URL: {1}; localPath: {2}", new object[3]
                     {
-                  (object) MethodBase.GetCurrentMethod().Name,
-                  (object) itemUpdate.DownloadURL,
-                  (object) localPath
+                  MethodBase.GetCurrentMethod().Name,
+                  itemUpdate.DownloadURL,
+                  localPath
                     });
-                    this.SetDownloadProgressWaiting((object)this, new ProgressWaitingEventArgs(false));
+                    this.SetDownloadProgressWaiting(this, new ProgressWaitingEventArgs(false));
                     Singleton<MainStorage>.Instance.DownloadUpdateAsync(itemUpdate, localPath, ref downloadedFile, new DownloadProgressChangedEventHandler(this.DownloadProgressCallback));
-                    this.SetDownloadProgressWaiting((object)this, new ProgressWaitingEventArgs(true));
+                    this.SetDownloadProgressWaiting(this, new ProgressWaitingEventArgs(true));
                     itemUpdate.FileName = downloadedFile;
                     success = downloadedFile != "";
                     _logger.Debug("{0}: Complete -- downloadedFile: {1}", new object[2]
                     {
-                  (object) MethodBase.GetCurrentMethod().Name,
-                  (object) downloadedFile
+                  MethodBase.GetCurrentMethod().Name,
+                  downloadedFile
                     });
                     return success;
                 }
@@ -699,9 +698,9 @@ namespace Ixtelin
                 {
                     _logger.Debug("{0}: {1} -- {2}", new object[3]
                     {
-                  (object) MethodBase.GetCurrentMethod().Name,
-                  (object) "Download failed",
-                  (object) ex
+                  MethodBase.GetCurrentMethod().Name,
+                  "Download failed",
+                  ex
                     });
                     return success;
                 }
@@ -719,20 +718,20 @@ namespace Ixtelin
             //     True if the installation was successful.
             private bool InstallUpdate(IxtelinUpdate itemUpdate)
             {
-                bool flag = false;
+                bool installed = false;
                 try
                 {
                     _logger.Debug("{0}: Module type: {1}", new object[2]
                     {
-                  (object) MethodBase.GetCurrentMethod().Name,
-                  (object) itemUpdate.ModuleType
+                  MethodBase.GetCurrentMethod().Name,
+                  itemUpdate.ModuleType
                     });
                     _logger.Debug("{0}: Install type: {1}", new object[2]
                     {
-                  (object) MethodBase.GetCurrentMethod().Name,
-                  (object) itemUpdate.InstallerType
+                  MethodBase.GetCurrentMethod().Name,
+                  itemUpdate.InstallerType
                     });
-                    if (!(itemUpdate.InstallerType == "Executable"))
+                    if (itemUpdate.InstallerType != "Executable")
                     {
                         if (itemUpdate.InstallerType == "Compressed")
                         {
@@ -740,7 +739,7 @@ namespace Ixtelin
                             {
                                 if (itemUpdate.CompressedType.ToLower(CultureInfo.InvariantCulture).Equals("zip"))
                                 {
-                                    if (!("" == itemUpdate.CompressedExtractPath) || !("" == itemUpdate.CompressedLaunchApp))
+                                    if ("" != itemUpdate.CompressedExtractPath || "" != itemUpdate.CompressedLaunchApp)
                                     {
                                         object obj = new object();
                                         string inPath = this.ExpandPath(itemUpdate.FileName);
@@ -752,7 +751,7 @@ namespace Ixtelin
                                             _logger.Debug("{0}: Destination path [{1}] exists, deleting it for a clean extraction", new object[2]
                                             {
                                           MethodBase.GetCurrentMethod().Name,
-                                          (object) outPath
+                                          outPath
                                             });
                                             try
                                             {
@@ -760,7 +759,7 @@ namespace Ixtelin
                                                 _logger.Debug("{0}: [{1}] was deleted successfully", new object[2]
                                                 {
                                               MethodBase.GetCurrentMethod().Name,
-                                              (object) outPath
+                                              outPath
                                                 });
                                             }
                                             catch (Exception ex)
@@ -768,8 +767,8 @@ namespace Ixtelin
                                                 _logger.Debug("{0}: Failed to delete [{1}]; [{2}]", new object[3]
                                                 {
                                               MethodBase.GetCurrentMethod().Name,
-                                              (object) outPath,
-                                              (object) ex.ToString()
+                                              outPath,
+                                              ex.ToString()
                                                 });
                                             }
                                         }
@@ -777,14 +776,14 @@ namespace Ixtelin
                                         {
                                             _logger.Debug("{0}: Creating destination path [{1}]", new object[2]
                                             {
-                                          (object) MethodBase.GetCurrentMethod().Name,
-                                          (object) outPath
+                                          MethodBase.GetCurrentMethod().Name,
+                                          outPath
                                             });
                                             Directory.CreateDirectory(outPath);
                                             _logger.Debug("{0}: A new copy of [{1}] was created successfully", new object[2]
                                             {
-                                          (object) MethodBase.GetCurrentMethod().Name,
-                                          (object) outPath
+                                          MethodBase.GetCurrentMethod().Name,
+                                          outPath
                                             });
                                         }
                                         catch (Exception ex)
@@ -792,77 +791,70 @@ namespace Ixtelin
                                             _logger.Debug("{0}: Failed to create [{1}]; [{2}]", new object[3]
                                             {
                                           MethodBase.GetCurrentMethod().Name,
-                                          (object) outPath,
-                                          (object) ex.ToString()
+                                          outPath,
+                                          ex.ToString()
                                             });
                                         }
                                         _logger.Debug("{0}: Unzip from srcPath: [{1}] to dstPath: [{2}]", new object[3]
                                         {
-                                      (object) MethodBase.GetCurrentMethod().Name,
-                                      (object) inPath,
-                                      (object) outPath
+                                      MethodBase.GetCurrentMethod().Name,
+                                      inPath,
+                                      outPath
                                         });
-                                        bool flag2 = false;
-                                        bool flag3 = false;
-                                        try
+                                        bool extracted = false;
+                                        lock (obj)
                                         {
-                                            Monitor.Enter(obj, ref flag3);
                                             try
                                             {
                                                 _logger.Debug("{0}: Reading [{1}]", new object[2]
                                                 {
-                                              (object) MethodBase.GetCurrentMethod().Name,
-                                              (object) inPath
+                                              MethodBase.GetCurrentMethod().Name,
+                                              inPath
                                                 });
                                                 using (ZipFile zip = ZipFile.Read(inPath))
                                                 {
                                                 _logger.Debug("{0}: Extracting to [{1}]", new object[2]
                                                 {
-                                              (object) MethodBase.GetCurrentMethod().Name,
-                                              (object) outPath
+                                              MethodBase.GetCurrentMethod().Name,
+                                              outPath
                                                 });
                                                 zip.ExtractAll(outPath, ExtractExistingFileAction.OverwriteSilently);
                                                 }
                                                 _logger.Debug("{0}: Extraction completed successfully", new object[1]
                                                 {
-                                              (object) MethodBase.GetCurrentMethod().Name
+                                              MethodBase.GetCurrentMethod().Name
                                                 });
-                                                flag2 = true;
+                                                extracted = true;
                                             }
                                             catch (Exception ex)
                                             {
                                                 _logger.Debug("{0}: Failed to extract file: {1}", new object[2]
                                                 {
-                                              (object) MethodBase.GetCurrentMethod().Name,
-                                              (object) ex
+                                              MethodBase.GetCurrentMethod().Name,
+                                              ex
                                                 });
                                             }
                                         }
-                                        finally
-                                        {
-                                            if (flag3)
-                                                Monitor.Exit(obj);
-                                        }
-                                        if (flag2)
+                                        if (extracted)
                                         {
                                             if ("" != itemUpdate.CompressedLaunchApp)
                                             {
                                                 _logger.Debug("{0}: Found app to launch in compressed file: [{1}]", new object[2]
                                                 {
-                                              (object) MethodBase.GetCurrentMethod().Name,
-                                              (object) itemUpdate.CompressedLaunchApp
+                                              MethodBase.GetCurrentMethod().Name,
+                                              itemUpdate.CompressedLaunchApp
                                                 });
                                                 itemUpdate.FileName = Path.Combine(outPath, itemUpdate.CompressedLaunchApp);
                                                 itemUpdate.InstallerArguments = itemUpdate.CompressedLaunchAppArguments;
-                                                flag = this.LaunchApp(itemUpdate);
+                                                installed = this.LaunchApp(itemUpdate);
                                             }
                                             else
                                             {
-                                                flag = true;
+                                                installed = true;
                                                 _logger.Debug("{0}: No app to launch. Compressed file extracted to: [{1}]", new object[2]
                                                 {
-                                              (object) MethodBase.GetCurrentMethod().Name,
-                                              (object) itemUpdate.CompressedExtractPath
+                                              MethodBase.GetCurrentMethod().Name,
+                                              itemUpdate.CompressedExtractPath
                                                 });
                                             }
                                         }
@@ -870,18 +862,18 @@ namespace Ixtelin
                                         {
                                             _logger.Debug("{0}: Failed to decompress [{1}] to [{2}]", new object[3]
                                             {
-                                          (object) MethodBase.GetCurrentMethod().Name,
-                                          (object) inPath,
-                                          (object) outPath
+                                          MethodBase.GetCurrentMethod().Name,
+                                          inPath,
+                                          outPath
                                             });
                                         }
                                     }
                                     else
                                     {
-                                        flag = true;
+                                        installed = true;
                                         _logger.Debug("{0}: No action requested: CompressedExtractPath and CompressedLaunchApp are blank", new object[1]
                                         {
-                                      (object) MethodBase.GetCurrentMethod().Name
+                                      MethodBase.GetCurrentMethod().Name
                                         });
                                     }
                                 }
@@ -889,8 +881,8 @@ namespace Ixtelin
                                 {
                                     _logger.Debug("{0}: Compression type [{1}] is not supported", new object[2]
                                     {
-                                  (object) MethodBase.GetCurrentMethod().Name,
-                                  (object) itemUpdate.CompressedType
+                                  MethodBase.GetCurrentMethod().Name,
+                                  itemUpdate.CompressedType
                                     });
                                 }
                             }
@@ -898,8 +890,8 @@ namespace Ixtelin
                             {
                                 _logger.Debug("{0}: {1}", new object[2]
                                 {
-                              (object) MethodBase.GetCurrentMethod().Name,
-                              (object) ex
+                              MethodBase.GetCurrentMethod().Name,
+                              ex
                                 });
                             }
                         }
@@ -907,33 +899,33 @@ namespace Ixtelin
                         {
                             _logger.Debug("{0}: Update Manager does not handle install type: {1} at this time.", new object[2]
                             {
-                          (object) MethodBase.GetCurrentMethod().Name,
-                          (object) itemUpdate.InstallerType
+                          MethodBase.GetCurrentMethod().Name,
+                          itemUpdate.InstallerType
                             });
-                            flag = true;
+                            installed = true;
                         }
                     }
                     else
                     {
                         if (itemUpdate.InstallerArguments == "" && itemUpdate.ModuleType == "Configurator")
                             itemUpdate.InstallerArguments = "/S";
-                        flag = this.LaunchApp(itemUpdate);
+                        installed = this.LaunchApp(itemUpdate);
                     }
                 }
                 catch (Exception ex)
                 {
                     _logger.Debug("{0}: {1} -- {2}", new object[3]
                     {
-                  (object) MethodBase.GetCurrentMethod().Name,
-                  (object) "Update/Install failed",
-                  (object) ex
+                  MethodBase.GetCurrentMethod().Name,
+                  "Update/Install failed",
+                  ex
                     });
                 }
                 finally
                 {
-                    this.ShowWindow((object)this, new EventArgs());
+                    this.ShowWindow(this, new EventArgs());
                 }
-                return flag;
+                return installed;
             }
             #endregion
 
@@ -1032,8 +1024,8 @@ namespace Ixtelin
             {
                 EventHandler<ProgressEventArgs> progressEventHandler = this.SetProgressEventHandler;
                 UpdaterWorkList current = UpdaterWorkList.Current;
-                double step = 100.0 / (double)current.UpdatesRequired;
-                int progress = (int)(step * (double)current.UpdatesCompleted + step * (e.Progress / 100.0));
+                double step = 100.0 / current.UpdatesRequired;
+                int progress = (int)(step * current.UpdatesCompleted + step * (e.Progress / 100.0));
                 progress = Math.Max(progress, 0);
                 progress = Math.Min(progress, 100);
 

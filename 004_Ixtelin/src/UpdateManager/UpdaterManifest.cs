@@ -110,8 +110,7 @@ namespace Ixtelin.UpdateManager
                 {
                     // Manifest texts hold a literal backslash-n, which becomes CRLF for display.
                     // For example, "A\nB" becomes "A", CRLF, "B".
-                    string replacedValue = display.ItemValue.Replace(@"\n", "\r\n");
-                    return replacedValue;
+                    return display.ItemValue.Replace(@"\n", "\r\n");
                 }
                 return display.ItemValue;
             }
@@ -381,12 +380,9 @@ namespace Ixtelin.UpdateManager
             bool networkUp = UpdateList != null && Singleton<MainStorage>.Instance.NetworkIsUp;
             if (networkUp == false)
             {
-                string s;
-                s = GetText("lblNetworkDown");
-
                 dialog.Cursor = Cursors.Default;
                 UpdaterArguments.Clear();
-                dialog.PromptWithNoButton(s, GetText("btnQUIT"));
+                dialog.PromptWithNoButton(GetText("lblNetworkDown"), GetText("btnQUIT"));
             }
             return networkUp;
         }
@@ -407,26 +403,25 @@ namespace Ixtelin.UpdateManager
                     UpdaterArguments.Add("-project");
                     UpdaterArguments.Add(Project.ToString());
 
-                    var f = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
+                    var programFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86);
                     // Falls back when the x86 program folder is not present.
-                    if (!Directory.Exists(f))
+                    if (!Directory.Exists(programFolder))
                     {
-                        f = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
+                        programFolder = System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles);
                     }
 
-                    var w = UpdaterWorkList.Current;
-                    if (w != null)
+                    var workList = UpdaterWorkList.Current;
+                    if (workList != null)
                     {
-                        var proj = this.Project;
-                        if (proj == Storage_Project.Synapse)
+                        if (this.Project == Storage_Project.Synapse)
                         {
-                            // For example, with f = "C:\Program Files (x86)" the updater reloads
+                            // For example, with programFolder = "C:\Program Files (x86)" the updater reloads
                             // "C:\Program Files (x86)\Ixtelin\Synapse\RzSynapse.exe -launch".
-                            w.CallerToReload = System.IO.Path.Combine(f, @"Ixtelin\Synapse\RzSynapse.exe");
-                            w.CallerToReloadArguments = new List<string> { "-launch" };
+                            workList.CallerToReload = System.IO.Path.Combine(programFolder, @"Ixtelin\Synapse\RzSynapse.exe");
+                            workList.CallerToReloadArguments = new List<string> { "-launch" };
 
                         }
-                        UpdaterWorkList.Current = w;
+                        UpdaterWorkList.Current = workList;
                     }
                     // Closing ends ShowDialog in showDialog, so tryExecute returns with the
                     // arguments still filled in.
@@ -436,11 +431,9 @@ namespace Ixtelin.UpdateManager
                 else
                 {
                     UpdaterArguments.Clear();
-                    string s;
 
                     // everything's up to date.  Prompt the user in the UI.
-                    s = GetText("lblUpToDate");
-                    dialog.PromptWithNoButton(s, GetText("btnQUIT"));
+                    dialog.PromptWithNoButton(GetText("lblUpToDate"), GetText("btnQUIT"));
 
                     dialog.lblDescription.TextAlign = System.Drawing.ContentAlignment.MiddleCenter;
 
@@ -506,7 +499,7 @@ namespace Ixtelin.UpdateManager
                 UpdaterArguments = new List<string>();
             }
 
-            return UpdaterArguments.Count >= 3 ? true : false;
+            return UpdaterArguments.Count >= 3;
         }
 
         /// <summary>
